@@ -8,10 +8,11 @@ using System.Runtime.Serialization;
 using System.Text;
 using System.Xml;
 using System.Xml.Linq;
+using System.Windows.Forms;
 using Basis.Tools;
 using Basis.Windows.Forms;
 using Elrovia.Elster.Versendeliste.Data.DataContract;
-using WAC.Applications.Global.Portal;
+using DRAVABEX.Applications.Global.Portal;
 
 namespace Elrovia.Elster.Versendeliste
 {
@@ -56,6 +57,7 @@ namespace Elrovia.Elster.Versendeliste
                                                       null, new AuftragContractResolver(Assembly.GetExecutingAssembly()));
                 using (var xmlWriter = XmlWriter.Create(Path.Combine(dirFalldaten.FullName, "Record.xml")))
                 {
+                    serializerAuftragsDetail.WriteObject(xmlWriter, _Auftrag.AuftragDetail);
                 }
 
                 SchreibeDateiFürNachrichten(dirFalldaten);

@@ -1445,7 +1445,7 @@ namespace Elrovia.Elster.Versendeliste
             {
                 if (_Utilities.Value.DatenIni.EricVersionCheckerIgnore)
                 {
-                    DravabexLog.Trace.TraceInformation("ERiC-Mindestversionsprüfung mit Schalter in Daten.ini übersprungen");
+                    WacLog.Trace.TraceInformation("ERiC-Mindestversionsprüfung mit Schalter in Daten.ini übersprungen");
                     IstEricMindestversionErfüllt = true;
                 }
                 else
@@ -1453,7 +1453,7 @@ namespace Elrovia.Elster.Versendeliste
                     string sMessage = string.Empty;
                     if (Dorrinex.Business.Global.EricMtApiWrapper.EricVersionChecker.Valid(ref sMessage) == false)
                     {
-                        DravabexLog.Trace.TraceInformation("ERiC-Mindestversion nicht erfüllt");
+                        WacLog.Trace.TraceInformation("ERiC-Mindestversion nicht erfüllt");
                         IstEricMindestversionErfüllt = false;
                         MessageBox.Show(sMessage, "ERiC Mindestversionsprüfung");
                     }
@@ -1677,7 +1677,7 @@ namespace Elrovia.Elster.Versendeliste
         {
             try
             {
-                DravabexLog.Trace.TraceInformation(message);
+                WacLog.Trace.TraceInformation(message);
             }
             catch (Exception)
             {
@@ -2008,7 +2008,7 @@ namespace Elrovia.Elster.Versendeliste
             {              
                 if (!auftrag.AuftragDetail.PdfDaten.HasValue())
                 {
-                    DravabexLog.Trace.TraceInformation($"Keine Pdf- Daten für Elsterauftrag mit Transferticket {auftrag.Transferticket} vorhanden.");
+                    WacLog.Trace.TraceInformation($"Keine Pdf- Daten für Elsterauftrag mit Transferticket {auftrag.Transferticket} vorhanden.");
                     continue;
                   }
 
@@ -2061,7 +2061,7 @@ namespace Elrovia.Elster.Versendeliste
                 {
                     if (_blAutoArchiv)
                     {
-                        DravabexLog.Trace.TraceInformation($"Start: Instanziiere COMWrapper \"srvBS.BSGlobalClass\"...");
+                        WacLog.Trace.TraceInformation($"Start: Instanziiere COMWrapper \"srvBS.BSGlobalClass\"...");
                         var comP = new COMWrapper("srvBS.BSGlobalClass");
                         // Only for the automatic run: if the login id on the COM object is empty
                         // or "0", it is set to the current staff member before DocuWare logs in.
@@ -2071,17 +2071,17 @@ namespace Elrovia.Elster.Versendeliste
                             comP.PropertyLet("BS_plMitIdLogin", Context?.MitId);
                         }
 
-                        DravabexLog.Trace.TraceInformation(
+                        WacLog.Trace.TraceInformation(
                             $"Ende: Instanziiere COMWrapper \"srvBS.BSGlobalClass\" - BS_plMitIdLogin={comP.PropertyGet("BS_plMitIdLogin")}");
                     }
-                    DravabexLog.Trace.TraceInformation("DocuWare instanzieren...");
+                    WacLog.Trace.TraceInformation("DocuWare instanzieren...");
                     var docuwareHelper = new DocuwareHelper();
-                    DravabexLog.Trace.TraceInformation("DocuWare Login...");
+                    WacLog.Trace.TraceInformation("DocuWare Login...");
                     docuwareHelper.Login();
-                    DravabexLog.Trace.TraceInformation("DocuWare StoreFiles...");
+                    WacLog.Trace.TraceInformation("DocuWare StoreFiles...");
                     // Einzelne Ablage nach DocuWare
                     docuwareHelper.StoreFiles(filesToShip.ToArray(), ref docuwareDocument, customData, true, false, DocuwareHelper.StoreFilesSource.ElsterList, mitIndexPflege, toBasket);
-                    DravabexLog.Trace.TraceInformation("DocuWare Logout...");
+                    WacLog.Trace.TraceInformation("DocuWare Logout...");
                     docuwareHelper.Logout();
                 }
 
@@ -2204,7 +2204,7 @@ namespace Elrovia.Elster.Versendeliste
                     // they come back on every start.
                     if (!portalElsterAuftrag.IdMandant.HasValue)
                     {
-                        DravabexLog.Trace.TraceInformation("Elsterauftrag konnte nicht angelegt werden. MandantId is null");
+                        WacLog.Trace.TraceInformation("Elsterauftrag konnte nicht angelegt werden. MandantId is null");
                         continue;
                     }
 
@@ -2216,7 +2216,7 @@ namespace Elrovia.Elster.Versendeliste
                     }
                     else
                     {
-                        DravabexLog.Trace.TraceInformation($"MitarbeiterId is null. Es wird der angemeldete Mitarbeiter verwendet MitarbeiterId:{Context.MitId}");
+                        WacLog.Trace.TraceInformation($"MitarbeiterId is null. Es wird der angemeldete Mitarbeiter verwendet MitarbeiterId:{Context.MitId}");
                     }
 
                     var metaDaten = new AdsAntwortWrapper(XElement.Parse(portalElsterAuftrag.KundeElement));
@@ -2240,7 +2240,7 @@ namespace Elrovia.Elster.Versendeliste
                         }
                     }
 
-                    DravabexLog.Trace.TraceInformation($"Elsterauftrag für PersonIdNr:{personId} anlegen.");
+                    WacLog.Trace.TraceInformation($"Elsterauftrag für PersonIdNr:{personId} anlegen.");
                     var elsterAuftrag = new Auftrag();
                     elsterAuftrag.PersonId = personId;
                     elsterAuftrag.Status = Status.DatenübertragungWarteschlange;
@@ -2405,12 +2405,12 @@ namespace Elrovia.Elster.Versendeliste
             string beschreibung = GetOneClickDescription(auftrag);
 
             // Auftrag beim Portal melden.
-            DravabexLog.Trace.TraceInformation("Sende Auftrag an OneCLick - " + beschreibung);
+            WacLog.Trace.TraceInformation("Sende Auftrag an OneCLick - " + beschreibung);
             // If portal init fails, nothing is sent.
             var result = PortalRequest.SendToAuswertungOnlineInit(auftrag.PersonId, beschreibung, freigabenKategorie, zeitraum.Item1, zeitraum.Item2);
             if (result == false)
             {
-                DravabexLog.Trace.TraceInformation($"OneClick Init: Ergebnis{result}");
+                WacLog.Trace.TraceInformation($"OneClick Init: Ergebnis{result}");
                 return; // abbrechen falls nicht erfolgreich.
             }
 
@@ -2419,7 +2419,7 @@ namespace Elrovia.Elster.Versendeliste
 
             // Dateien versenden.
             result = PortalRequest.SendToAuswertungOnline(auftrag.PersonId, transferFiles, true);
-            DravabexLog.Trace.TraceInformation($"Dateien an OneClick senden. Ergebnis:{result}");
+            WacLog.Trace.TraceInformation($"Dateien an OneClick senden. Ergebnis:{result}");
         }
 
         /// <summary>
@@ -2431,7 +2431,7 @@ namespace Elrovia.Elster.Versendeliste
             if (!auftrag.AuftragDetail.PdfDaten.HasValue())
             {
                 var noPdf = $"Ausgewählter Auftrag {auftrag.Id} enthält kein Pdf.";
-                DravabexLog.Trace.TraceInformation(noPdf);
+                WacLog.Trace.TraceInformation(noPdf);
                 MessageBox.Show(noPdf);
                 return new List<TransferFileInfo>();
             }
@@ -2551,7 +2551,7 @@ namespace Elrovia.Elster.Versendeliste
             {
                 isSuccess = PortalRequest.SendToPortalnachricht(auftrag.PersonId, beschreibung, transferFiles, true, false);
             }
-            DravabexLog.Trace.TraceInformation($"Dateien als OneClick-Kommunikation senden. Ergebnis:{isSuccess}");
+            WacLog.Trace.TraceInformation($"Dateien als OneClick-Kommunikation senden. Ergebnis:{isSuccess}");
         }
 
         private string GetOneClickDescription(Auftrag auftrag)

@@ -25,6 +25,10 @@ namespace Elrovia.Elster.Versendeliste.Anlagenhelper {
 
         #region Überschriebene Methoden
 
+        public override List<string> GetAnlagen() {
+            return new List<string>();
+        }
+
         /// <summary>
         /// Zeigt die Anlagen an.
         /// </summary>

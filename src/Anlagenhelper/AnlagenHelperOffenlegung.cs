@@ -68,12 +68,12 @@ using System.Xml.Linq;
                 {
                 // Only missing files and directories are caught; any other exception propagates
                 // after the cursor reset.
-                DravabexLog.Trace.TraceInformation("Datei " + ex.FileName + " nicht gefunden.");
+                WacLog.Trace.TraceInformation("Datei " + ex.FileName + " nicht gefunden.");
                 ShowMessage();
                 }
             catch (DirectoryNotFoundException ex)
                 {
-                DravabexLog.Trace.TraceInformation("Verzeichnis " + ex.Message + " nicht gefunden.");
+                WacLog.Trace.TraceInformation("Verzeichnis " + ex.Message + " nicht gefunden.");
                 ShowMessage();
                 }
             finally
@@ -141,7 +141,7 @@ using System.Xml.Linq;
                 }
 
             string strErrMsg = "HTML- Datei " + fileName + " nicht gefunden.";
-            DravabexLog.Trace.TraceInformation(strErrMsg);
+            WacLog.Trace.TraceInformation(strErrMsg);
             MessageBox.Show(strErrMsg);
 
             return string.Empty;

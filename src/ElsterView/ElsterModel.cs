@@ -40,6 +40,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 	using System.Globalization;
 	using System.Data;
 	using Elrovia.Elster.Versendeliste.Anlagenhelper;
+	using WorkItem = Elrovia.Elster.Versendeliste.WorkItem;
 
 	/// <summary>
 	/// Klasse zur Steuerung der Elster View.
@@ -351,7 +352,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 
 		private void LadeDaten()
 		{
-			DravabexLog.Trace.TraceInformation("Lade Daten --- START ---");
+			WacLog.Trace.TraceInformation("Lade Daten --- START ---");
 			// Undefined means no filter. The queries treat a zero value of status or type as
 			// "match all".
 			Status status = Status.Undefined;
@@ -374,7 +375,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 				typeStatus = Unterfallart.UmsatzsteuerJahreserklaerung;
 			}
 
-			DravabexLog.Trace.TraceInformation("Daten laden");
+			WacLog.Trace.TraceInformation("Daten laden");
 			// For a firm file whose cached client has Mandantentyp 4, jobs are loaded through raw
 			// SQL via GetQueryPartner. All other contexts use the LINQ filter from GetQuery.
 			if (_WorkItem.Context.Aktentyp == AktentypBasis.Kanzlei)
@@ -395,11 +396,11 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 
 			AuftragEqualityComparer comparer = new AuftragEqualityComparer();
 
-			DravabexLog.Trace.TraceInformation($"Anzahl Datensätze:{Aufträge.Count()}");
+			WacLog.Trace.TraceInformation($"Anzahl Datensätze:{Aufträge.Count()}");
 
 			var hierarchicalList = new HierarchicalElsterObjectList();
 
-			DravabexLog.Trace.TraceInformation("Parentdatensätze laden");
+			WacLog.Trace.TraceInformation("Parentdatensätze laden");
 
 			// Parent Objekte hinzufügen (in progress)
 			foreach (var a in Aufträge.Where(a => a.Status == Status.InArbeit || a.Fallart == Unterfallart.SignaturanbringungFremderSteuerfall)
@@ -409,7 +410,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 				hierarchicalList.Add(a);
 			}
 
-			DravabexLog.Trace.TraceInformation("Childdatensätze unter Parents hängen");
+			WacLog.Trace.TraceInformation("Childdatensätze unter Parents hängen");
 
 			// Child Objekte hinzufügen (Gesendet, Fertig, Nicht gesendet)
 			foreach (var a in Aufträge.Where(a => a.Status != Status.InArbeit && a.Fallart != Unterfallart.SignaturanbringungFremderSteuerfall)
@@ -431,12 +432,12 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 				}
 			}
 
-			DravabexLog.Trace.TraceInformation("Datenquelle an Grind binden");
+			WacLog.Trace.TraceInformation("Datenquelle an Grind binden");
 			// The 2 is the number of bands. It must stay in step with InitializeLayout, which
 			// configures Bands[0] and an optional Bands[1].
 			_Datasource = new DataGridSourceHierarchical(2, hierarchicalList);
 
-			DravabexLog.Trace.TraceInformation("Lade Daten --- ENDE ---");
+			WacLog.Trace.TraceInformation("Lade Daten --- ENDE ---");
 		}
 
 		private Expression<Func<Auftrag, bool>> GetQuery(Status status, Unterfallart fallart)
@@ -1061,7 +1062,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 
 					MessageBox.Show(sbMessage.ToString(), "Sendeprotokoll anzeigen");
 
-					DravabexLog.Trace.TraceInformation("Keine Pdf- Daten für Elsterauftrag mit Transferticket " + auftrag.Transferticket + " vorhanden.");
+					WacLog.Trace.TraceInformation("Keine Pdf- Daten für Elsterauftrag mit Transferticket " + auftrag.Transferticket + " vorhanden.");
 				}
 			}
 
@@ -1208,11 +1209,11 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 			// With no active row, every command keeps its previous status.
 			if (auftrag == null)
 			{
-				DravabexLog.Trace.TraceInformation("Aktueller Auftrag ist null");
+				WacLog.Trace.TraceInformation("Aktueller Auftrag ist null");
 				return;
 			}
 
-			DravabexLog.Trace.TraceInformation($"isOnline:{isOnline};VersandGesperrt:{auftrag.VersandGesperrt}" +
+			WacLog.Trace.TraceInformation($"isOnline:{isOnline};VersandGesperrt:{auftrag.VersandGesperrt}" +
 										  $";Mindestversion erfüllt:{_WorkItem.IstEricMindestversionErfüllt}" +
 										  $";ItemStatus:{auftrag.Status};SelectedRows:{_View.SelectedRows.Count}");
 

@@ -1,0 +1,15 @@
+// Stand-in helper: on/off switches of the outside programs, read from environment variables.
+using System;
+
+namespace DRAVABEX
+{
+    internal static class EnvSwitch
+    {
+        /// <summary>True when the variable is "1" or "true"; false when unset.</summary>
+        internal static bool Get(string name)
+        {
+            string value = Environment.GetEnvironmentVariable(name);
+            return value == "1" || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
+        }
+    }
+}

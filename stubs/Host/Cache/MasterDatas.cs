@@ -1,0 +1,32 @@
+// Stand-in for the host's master data of a person (client data and tax offices) from what the host registered.
+using System.Collections.Generic;
+using Elrovia.Data.Cache.DataObjects;
+using Elrovia.Framework.Library.Services;
+
+namespace Elrovia.Data.Cache
+{
+    public class MasterDatas
+    {
+        public MasterDatas(Database db, int personId, int option, int mitarbeiterId)
+        {
+            Clients = RegisteredClients.TryGetValue(personId, out ClientCache clients) ? clients : null;
+        }
+
+        /// <summary>
+        /// Client data by person id, registered by the host.
+        /// </summary>
+        public static Dictionary<int, ClientCache> RegisteredClients { get; } = new Dictionary<int, ClientCache>();
+
+        /// <summary>
+        /// Tax offices, registered by the host.
+        /// </summary>
+        public static TaxOfficeList RegisteredTaxOffices { get; } = new TaxOfficeList();
+
+        /// <summary>
+        /// The person's client data, or null when none is registered.
+        /// </summary>
+        public ClientCache Clients { get; }
+
+        public TaxOfficeList TaxOffices => RegisteredTaxOffices;
+    }
+}

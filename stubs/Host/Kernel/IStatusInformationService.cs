@@ -1,0 +1,8 @@
+// Stand-in for the host's status bar service.
+namespace Elrovia.Kernel.Services
+{
+    public interface IStatusInformationService
+    {
+        string StatusText { set; }
+    }
+}
