@@ -1,4 +1,6 @@
 using System;
+using System.Windows.Forms;
+using Elrovia.Host;
 
 namespace Elrovia.Elster.Example
 {
@@ -10,6 +12,8 @@ namespace Elrovia.Elster.Example
         [STAThread]
         private static void Main(string[] args)
         {
+            HostSession session = HostApplication.Start<Versendeliste.WorkItem>(HostStartOptions.Parse(args));
+            Application.Run(session.Shell);
         }
     }
 }

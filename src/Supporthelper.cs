@@ -49,7 +49,7 @@ namespace Elrovia.Elster.Versendeliste
                 SchreibeDatei(Path.Combine(dirFalldaten.FullName, "Protokoll.pdf"), _Auftrag.AuftragDetail.PdfDaten);
                 SchreibeDatei(Path.Combine(dirFalldaten.FullName, "Bescheiddatensatz.txt"), GibBescheiddatensatz(_Auftrag.Id));
 
-                var logFilename = Path.Combine(_ElroviaSettings.ElsterLogPath, "Eric.log");
+                var logFilename = Path.Combine(_ElroviaSettings.ElsterLogPath, "eric.log");
                 if (File.Exists(logFilename))
                     File.Copy(logFilename, Path.Combine(dirFalldaten.FullName, "Eric.log"));
 

@@ -1,4 +1,7 @@
 using System;
+using System.Data.SqlClient;
+using System.IO;
+using Basis.Tools;
 using Elrovia.Elster.Versendeliste.Data;
 using Elrovia.Framework.Library.Services;
 
@@ -10,33 +13,51 @@ namespace Elrovia.Elster.Versendeliste.Controller
     public class Utilities
     {
         private readonly ElroviaSettings _Settings;
-        private readonly AktenoptionenElster _Aktenoptionen;
 
         public Utilities(ElroviaSettings settings, AktenoptionenElster aktenoptionen)
         {
             _Settings = settings;
-            _Aktenoptionen = aktenoptionen;
-            DatenIni = new DatenIniEinstellungen();
+            DatenIni = new DatenIniEinstellungen(new IniFileWrapper(Path.Combine(settings.DataPath(), "Daten.ini")));
         }
 
         /// <summary>
-        /// The switches of Daten.ini.
+        /// The switches of Daten.ini, read once.
         /// </summary>
         public DatenIniEinstellungen DatenIni { get; }
 
         /// <summary>
-        /// Writes a post-book entry for a filing imported from the portal. Not written yet: no entry is made.
+        /// Writes a post-book entry (a row of dbo.Postbuch) for a filing imported from the portal:
+        /// the tax office's letter as received mail of the client.
         /// </summary>
         public void ErzeugePostbucheintrag(Database db, int personId, DateTime erstellung, int finanzamtNr, string finanzamtName, string aktenzeichen, int kanzleiId, int mitarbeiterId, int jahr, string betreff, bool mandantIstKanzlei, int angemeldeterMitarbeiterId)
         {
+            string[] namen = { "PersonId", "Eingang", "FinanzamtNr", "Absender", "Aktenzeichen", "KanzleiId", "MitarbeiterId", "Jahr", "Betreff", "MandantIstKanzlei", "ErfasstVon", "ErfasstAm" };
+            object[] werte = { personId, erstellung, finanzamtNr, finanzamtName, aktenzeichen, kanzleiId, mitarbeiterId, jahr, betreff, mandantIstKanzlei, angemeldeterMitarbeiterId, DateTime.Now };
+            using (var connection = new SqlConnection(_Settings.ConnectionString))
+            using (var command = new SqlCommand($"INSERT INTO Postbuch ({string.Join(", ", namen)}) VALUES (@{string.Join(", @", namen)})", connection))
+            {
+                for (int i = 0; i < namen.Length; i++)
+                {
+                    command.Parameters.AddWithValue("@" + namen[i], werte[i] ?? DBNull.Value);
+                }
+
+                connection.Open();
+                command.ExecuteNonQuery();
+            }
         }
     }
 
     /// <summary>
-    /// Switches of Daten.ini. The file is not read yet, so every switch is off.
+    /// Switches of Daten.ini (section [Elster]; "1" or "true" switches on).
     /// </summary>
     public class DatenIniEinstellungen
     {
+        internal DatenIniEinstellungen(IniFileWrapper ini)
+        {
+            string wert = ini.GetIniValue("Elster", "EricVersionCheckerIgnore");
+            EricVersionCheckerIgnore = wert == "1" || string.Equals(wert, "true", StringComparison.OrdinalIgnoreCase);
+        }
+
         /// <summary>
         /// Skips the check of the ERiC minimum version.
         /// </summary>

@@ -112,6 +112,23 @@ CREATE TABLE IF NOT EXISTS TAX_Bescheid_Daten (
     ElsterBescheiddatensatz LONGTEXT NULL
 );
 
+-- The post book: incoming letters, here the filings imported from the portal (Controller.Utilities).
+CREATE TABLE IF NOT EXISTS Postbuch (
+    Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    PersonId INT NOT NULL,
+    Eingang DATETIME(3) NOT NULL,
+    FinanzamtNr INT NOT NULL,
+    Absender VARCHAR(255) NULL,
+    Aktenzeichen VARCHAR(50) NULL,
+    KanzleiId INT NOT NULL,
+    MitarbeiterId INT NOT NULL,
+    Jahr INT NOT NULL,
+    Betreff VARCHAR(255) NULL,
+    MandantIstKanzlei TINYINT(1) NOT NULL,
+    ErfasstVon INT NOT NULL,
+    ErfasstAm DATETIME(3) NOT NULL
+);
+
 -- The office's file options per employee, read by TAX_ElsterSettings_Get.
 CREATE TABLE IF NOT EXISTS ElsterSettings (
     EmployeeId INT NOT NULL,

@@ -1,14 +1,13 @@
 using System.Collections.Generic;
 using System.Drawing;
-using System.Text;
-using System.Text.RegularExpressions;
+using System.IO;
 using System.Windows.Forms;
+using PdfViewer;
 
 namespace Elrovia.Elster.Versendeliste.ProtocolView
 {
     /// <summary>
-    /// Shows one or several PDF documents, one tab each. The pages are not drawn yet: each tab
-    /// names its document and page count.
+    /// Shows one or several PDF documents, one tab each, their pages one below the other.
     /// </summary>
     public class ProtocolView : Form
     {
@@ -19,7 +18,7 @@ namespace Elrovia.Elster.Versendeliste.ProtocolView
         {
             Text = "Protokoll";
             StartPosition = FormStartPosition.CenterParent;
-            Size = new Size(800, 900);
+            Size = new Size(880, 900);
             _Tabs = new TabControl { Dock = DockStyle.Fill };
             Controls.Add(_Tabs);
         }
@@ -37,41 +36,29 @@ namespace Elrovia.Elster.Versendeliste.ProtocolView
             }
         }
 
+        /// <summary>
+        /// A tab per document; a document that cannot be read shows the reason instead of pages.
+        /// </summary>
         private void ZeigeDokumente()
         {
             _Tabs.TabPages.Clear();
-            if (_Model == null)
+            for (int i = 0; i < (_Model?.Count ?? 0); i++)
             {
-                return;
-            }
-
-            for (int i = 0; i < _Model.Count; i++)
-            {
-                int seiten = ZaehleSeiten(_Model[i]);
                 var page = new TabPage($"Dokument {i + 1}");
-                page.Controls.Add(new Label
+                var ansicht = new PdfPageView { Dock = DockStyle.Fill };
+                try
                 {
-                    Dock = DockStyle.Fill,
-                    TextAlign = ContentAlignment.MiddleCenter,
-                    Text = seiten > 0 ? $"PDF-Dokument, {seiten} Seite(n)" : "PDF-Dokument"
-                });
+                    ansicht.LoadPdf(_Model[i]);
+                    page.Controls.Add(ansicht);
+                }
+                catch (InvalidDataException ex)
+                {
+                    ansicht.Dispose();
+                    page.Controls.Add(new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, Text = ex.Message });
+                }
+
                 _Tabs.TabPages.Add(page);
             }
-        }
-
-        /// <summary>
-        /// Counts the page objects ("/Type /Page", not "/Pages"); 0 when none can be seen.
-        /// </summary>
-        private static int ZaehleSeiten(byte[] pdf)
-        {
-            if (pdf == null)
-            {
-                return 0;
-            }
-
-            // Latin-1 maps each byte to one character.
-            string text = Encoding.GetEncoding("ISO-8859-1").GetString(pdf);
-            return Regex.Matches(text, @"/Type\s*/Page(?![A-Za-z])").Count;
         }
     }
 }

@@ -1,5 +1,8 @@
-// Stand-in for the host program's PDF base library (the host program is not here).
+// Stand-in for the host program's PDF base library (the host program is not here); previews are plain text PDFs.
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using PdfViewer;
 
 namespace Dorrinex.Windows.PDFBase
 {
@@ -18,7 +21,7 @@ namespace Dorrinex.Windows.PDFBase
             return !File.Exists(pdf) || File.GetLastWriteTimeUtc(pdf) < File.GetLastWriteTimeUtc(contentXmlPath);
         }
 
-        /// <summary>Creates preview.pdf in previewFolder from the content.xml beside it (no renderer yet: checks the input only).</summary>
+        /// <summary>Creates preview.pdf in previewFolder with the text of the content.xml beside it (one line per value).</summary>
         public void CreatePreviewPdf(string previewFolder, string arg1, string arg2)
         {
             string content = Path.Combine(Path.GetDirectoryName(previewFolder), "content.xml");
@@ -26,6 +29,10 @@ namespace Dorrinex.Windows.PDFBase
             {
                 throw new FileNotFoundException("content.xml nicht gefunden.", content);
             }
+            var lines = XDocument.Load(content).Descendants().Where(e => !e.HasElements && e.Value.Trim().Length > 0)
+                .Select(e => e.Name.LocalName + ": " + e.Value.Trim());
+            Directory.CreateDirectory(previewFolder);
+            File.WriteAllBytes(Path.Combine(previewFolder, "preview.pdf"), PdfTools.TextPdf(GetType().Name.Replace("PDFCreator", string.Empty) + " - Vorschau", lines));
         }
     }
 }

@@ -5,11 +5,11 @@ namespace DRAVABEX
 {
     internal static class EnvSwitch
     {
-        /// <summary>True when the variable is "1" or "true"; false when unset.</summary>
-        internal static bool Get(string name)
+        /// <summary>True when the variable is "1" or "true"; the fallback when unset.</summary>
+        internal static bool Get(string name, bool fallback = false)
         {
             string value = Environment.GetEnvironmentVariable(name);
-            return value == "1" || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
+            return string.IsNullOrEmpty(value) ? fallback : value == "1" || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
         }
     }
 }

@@ -7,11 +7,11 @@ namespace Interop.WACyGlobalValues
     [ProgId("WACyGlobalValues.CGlobalValues")]
     public class CGlobalValues
     {
-        /// <summary>Global value by number; 96 = archive connection present (env ELROVIA_ARCHIV_CONNECTED). Others are unknown here: null.</summary>
+        /// <summary>Global value by number; 96 = archive connection present (env ELROVIA_ARCHIV_CONNECTED, default on: the archive stand-in is a folder). Others are unknown here: null.</summary>
         [IndexerName("DRAVABEX_pvGlobalValue")]
         public object this[int number, string key]
         {
-            get { return number == 96 ? (object)DRAVABEX.EnvSwitch.Get("ELROVIA_ARCHIV_CONNECTED") : null; }
+            get { return number == 96 ? (object)DRAVABEX.EnvSwitch.Get("ELROVIA_ARCHIV_CONNECTED", true) : null; }
         }
     }
 }

@@ -70,6 +70,33 @@ namespace Elrovia.Elster.Versendeliste.Data.Fallarten
         }
 
         /// <summary>
+        /// The XML with the fields of its first sender block set to name, street, postcode and
+        /// town (missing fields are added); unchanged when it has no sender block.
+        /// </summary>
+        internal string SetzeAbsender(string elsterXml, params string[] werte)
+        {
+            XDocument dokument = XDocument.Parse(elsterXml, LoadOptions.PreserveWhitespace);
+            XElement block = dokument.Descendants().FirstOrDefault(e => e.Name.LocalName == _Absenderblock && e.HasElements);
+            if (block == null)
+            {
+                return elsterXml;
+            }
+
+            for (int i = 0; i < _Absenderfelder.Length; i++)
+            {
+                XElement feld = block.Elements().FirstOrDefault(e => e.Name.LocalName == _Absenderfelder[i]);
+                if (feld == null)
+                {
+                    block.Add(feld = new XElement(block.Name.Namespace + _Absenderfelder[i]));
+                }
+
+                feld.Value = werte[i] ?? string.Empty;
+            }
+
+            return dokument.Declaration + dokument.ToString(SaveOptions.DisableFormatting);
+        }
+
+        /// <summary>
         /// The elements of that local name; none when the XML is empty or not well-formed.
         /// </summary>
         protected static IEnumerable<XElement> Elemente(string elsterXml, string localName)

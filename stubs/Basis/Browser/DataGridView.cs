@@ -29,6 +29,9 @@ namespace Basis.Windows.Forms.Browser
             SelectionMode = DataGridViewSelectionMode.FullRowSelect
         };
 
+        private readonly TextBox _Filter = new TextBox { Name = "Filter", Dock = DockStyle.Fill };
+        private readonly Panel _FilterBar = new Panel { Dock = DockStyle.Top, Height = 22, Visible = false };
+
         private static readonly Image NoImage = new Bitmap(1, 1);
 
         private object _DataSource;
@@ -42,9 +45,21 @@ namespace Basis.Windows.Forms.Browser
         {
             _Grid.Owner = this;
             Controls.Add(_Grid);
+            _FilterBar.Controls.Add(_Filter);
+            _FilterBar.Controls.Add(new SWF.Label { Text = "Filter:", Dock = DockStyle.Left, Width = 40, TextAlign = ContentAlignment.MiddleLeft });
+            Controls.Add(_FilterBar);
+            _Filter.TextChanged += (s, e) =>
+            {
+                ApplyFilter();
+                RefreshBindings();
+                if (_ActiveRow != null && !VisibleRows(Rows).Contains(_ActiveRow))
+                {
+                    ActiveRow = VisibleRows(Rows).FirstOrDefault();
+                }
+            };
             Rows = new DataGridRowList(new List<DataGridRow>());
             DefaultCommands = new CommandCollection(
-                new DefaultCommand("Configuration", "Ansicht konfigurieren", () => { }),
+                new DefaultCommand("Configuration", "Ansicht konfigurieren", Configure),
                 new DefaultCommand("ResetConfiguration", "Standardansicht", () => CurrentViewStream = _DefaultLayout),
                 new DefaultCommand("Export", "Exportieren", Export));
 
@@ -240,6 +255,7 @@ namespace Basis.Windows.Forms.Browser
             {
                 _DefaultLayout = CurrentViewStream;
             }
+            ApplyFilter();
             RefreshBindings();
 
             if (oldActive != _ActiveRow?.ListObject)
@@ -314,6 +330,7 @@ namespace Basis.Windows.Forms.Browser
                 _Grid.Columns.Add(gridColumn);
             }
             _Grid.ColumnHeadersVisible = _Bands[0].ShowColumnHeaders;
+            _FilterBar.Visible = _Bands[0].ShowFilterRow;
             foreach (DataGridRow row in VisibleRows(Rows))
             {
                 DataGridViewRow gridRow = _Grid.Rows[_Grid.Rows.Add()];
@@ -323,6 +340,11 @@ namespace Basis.Windows.Forms.Browser
                     if (gridColumn.Visible && row.Cells.TryGetValue(gridColumn.Name, out DataGridRowCell cell))
                     {
                         gridRow.Cells[gridColumn.Index].Value = gridColumn is DataGridViewImageColumn ? cell.Value ?? NoImage : cell.Text;
+                        if (row.Band != _Bands[0] && gridColumn == _Grid.Columns.Cast<DataGridViewColumn>().First(c => c.Visible))
+                        {
+                            // A history row is indented under its parent.
+                            gridRow.Cells[gridColumn.Index].Value = "    " + cell.Text;
+                        }
                     }
                 }
             }
@@ -394,6 +416,66 @@ namespace Basis.Windows.Forms.Browser
         }
 
         /// <summary>
+        /// Rows of a band with a filter row are filtered out when none of their shown cells contains the filter text.
+        /// </summary>
+        private void ApplyFilter()
+        {
+            string filter = _Filter.Text.Trim();
+            foreach (DataGridRow row in Rows)
+            {
+                row.IsFilteredOut = filter.Length > 0 && row.Band.ShowFilterRow
+                    && !row.Band.Columns.Any(c => c.Shown && (row.Cells[c.Key].Text ?? string.Empty).IndexOf(filter, StringComparison.CurrentCultureIgnoreCase) >= 0);
+            }
+        }
+
+        /// <summary>
+        /// The column dialog: which of the first band's columns are shown.
+        /// </summary>
+        private void Configure()
+        {
+            List<BandColumn> columns = _Bands.Count == 0 ? new List<BandColumn>() : _Bands[0].Columns.Where(c => !c.Hidden).ToList();
+            using (var form = new Form { Text = "Ansicht konfigurieren", Size = new Size(320, 420), StartPosition = FormStartPosition.CenterParent, ShowInTaskbar = false })
+            {
+                var list = new CheckedListBox { Name = "Spalten", Dock = DockStyle.Fill, CheckOnClick = true };
+                columns.ForEach(c => list.Items.Add(c.Caption, c.Visible));
+                var ok = new Button { Text = "OK", DialogResult = SWF.DialogResult.OK, Dock = DockStyle.Bottom };
+                form.Controls.Add(list);
+                form.Controls.Add(ok);
+                form.AcceptButton = ok;
+                if (form.ShowDialog(FindForm()) != SWF.DialogResult.OK)
+                {
+                    return;
+                }
+                for (int i = 0; i < columns.Count; i++)
+                {
+                    columns[i].Visible = list.GetItemChecked(i);
+                }
+                RefreshBindings();
+            }
+        }
+
+        /// <summary>
+        /// A double click on the row, as the user's (its first click makes it the active row).
+        /// </summary>
+        internal void DoubleClickRow(DataGridRow row)
+        {
+            ActiveRow = row;
+            _Grid.DoubleClick(_Grid.Rows.Cast<DataGridViewRow>().First(g => g.Tag == row).Index);
+        }
+
+        /// <summary>
+        /// Makes the first row the active one and selects the others too, as Ctrl+clicks do.
+        /// </summary>
+        internal void SelectRows(DataGridRow[] rows)
+        {
+            ActiveRow = rows[0];
+            foreach (DataGridViewRow gridRow in _Grid.Rows)
+            {
+                gridRow.Selected = rows.Contains((DataGridRow)gridRow.Tag);
+            }
+        }
+
+        /// <summary>
         /// Writes the visible rows' shown columns as tab-separated text to a file the user picks.
         /// </summary>
         private void Export()
@@ -440,6 +522,11 @@ namespace Basis.Windows.Forms.Browser
         private sealed class InnerGrid : SWF.DataGridView
         {
             internal DataGridView Owner;
+
+            internal void DoubleClick(int rowIndex)
+            {
+                OnCellDoubleClick(new DataGridViewCellEventArgs(0, rowIndex));
+            }
 
             protected override void OnHandleCreated(EventArgs e)
             {

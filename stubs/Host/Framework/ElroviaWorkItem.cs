@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using Elrovia.Framework.Library.Commands;
 using Elrovia.Framework.Library.WorkItemProperties;
 using Elrovia.Framework.Resources;
+using Elrovia.Host;
 using Elrovia.Kernel;
 using Elrovia.Print.Interfaces;
 using Microsoft.Practices.CompositeUI.SmartParts;
@@ -12,7 +13,7 @@ using Microsoft.Practices.CompositeUI.Utility;
 
 namespace Elrovia.Framework.Library
 {
-    public class ElroviaWorkItem<TView, TIView> : ElroviaBaseWorkItem where TView : Control, new()
+    public class ElroviaWorkItem<TView, TIView> : ElroviaBaseWorkItem, IHostedWorkItem where TView : Control, new()
     {
         public const string UIExtensionSiteSmartpart = "Smartpart";
         public const string UIExtensionSiteSmartpartTools = "SmartpartTools";
@@ -44,7 +45,7 @@ namespace Elrovia.Framework.Library
         /// <summary>
         /// The document's stored properties (empty until the host loads them).
         /// </summary>
-        public PropertyContainer Properties { get; set; } = new PropertyContainer(null, null);
+        public PropertyContainer Properties { get; private set; } = new PropertyContainer(null, null);
 
         public List<CommandHolder> CommandHolders { get; } = new List<CommandHolder>();
 
@@ -75,6 +76,29 @@ namespace Elrovia.Framework.Library
         /// </summary>
         protected void OnClosed(bool permitted, int personId)
         {
+        }
+
+        Control IHostedWorkItem.View => View;
+
+        PropertyContainer IHostedWorkItem.Properties
+        {
+            get { return Properties; }
+            set { Properties = value; }
+        }
+
+        void IHostedWorkItem.BuildUpCommands()
+        {
+            BuildUpCommands();
+        }
+
+        void IHostedWorkItem.OnShown()
+        {
+            OnShown(new DataEventArgs<ViewPresenterPair<TIView>>(new ViewPresenterPair<TIView>((TIView)(object)View)));
+        }
+
+        HelpContext IHostedWorkItem.GetDefaultHelpContext()
+        {
+            return GetDefaultHelpContext(false);
         }
 
         protected CommandHolder BuildCommand(CommandTypes type, string name, string text)
