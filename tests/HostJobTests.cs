@@ -246,49 +246,18 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J22_DoubleClickOpensByStatus()
+        public void J22_DoubleClickNeedsTheAccessRight()
         {
-            Auftrag done = With(Job(Status.Fertig), j => j.AuftragDetail.PdfDaten = Pdf());
-            Auftrag failed = With(Job(Status.NichtGesendet, steuernummer: "2"), j => j.EricFehlertext = "Steuernummer ungültig");
-            Auftrag replied = With(Job(Status.NichtGesendet, steuernummer: "3"), j => j.AuftragDetail.RueckgabeXml = "<Antwort>abgelehnt</Antwort>");
-            Fresh(done, failed, replied);
-            using (TestHost h = Start())
-            {
-                Ui(() => h.Session.DoubleClick(h.Row(done.Id)));
-                Assert.Single(Ui(() => Application.OpenForms.OfType<Versendeliste.ProtocolView.ProtocolView>().ToList()));
-                Answer(Reply(DialogResult.OK));
-                Ui(() => h.Session.DoubleClick(h.Row(failed.Id)));
-                Assert.Equal(new[] { "Fehler: Steuernummer ungültig" }, Dialogs);
-                Ui(() => h.Session.DoubleClick(h.Row(replied.Id)));
-                Assert.Single(Ui(() => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "XmlViewer").ToList()));
-            }
-            // Without the access right nothing opens.
+            // The dispatch by status is in ControllerJobTests.J22; without the access right nothing opens.
+            Fresh(With(Job(Status.Fertig), j => j.AuftragDetail.PdfDaten = "%PDF-1.4"));
             var options = new HostStartOptions();
             options.FehlendeRechte.Add(1);
             using (TestHost h = Start(options, false))
             {
-                Ui(() => h.Session.DoubleClick(h.Row(done.Id)));
+                Ui(() => h.Session.DoubleClick(h.Grid.Rows.Single()));
                 Assert.Empty(Ui(() => Application.OpenForms.OfType<Versendeliste.ProtocolView.ProtocolView>().ToList()));
+                Assert.Empty(Dialogs);
             }
-        }
-
-        /// <summary>
-        /// A one-page PDF in plain ASCII.
-        /// </summary>
-        private static string Pdf()
-        {
-            string[] objects = { "<</Type/Catalog/Pages 2 0 R>>", "<</Type/Pages/Kids[3 0 R]/Count 1>>", "<</Type/Page/Parent 2 0 R/MediaBox[0 0 200 200]>>" };
-            var pdf = new StringBuilder("%PDF-1.4\n");
-            var offsets = new List<int>();
-            for (int i = 0; i < objects.Length; i++)
-            {
-                offsets.Add(pdf.Length);
-                pdf.Append($"{i + 1} 0 obj{objects[i]}endobj\n");
-            }
-            int xref = pdf.Length;
-            pdf.Append("xref\n0 4\n0000000000 65535 f \n");
-            offsets.ForEach(o => pdf.Append($"{o:D10} 00000 n \n"));
-            return pdf.Append($"trailer<</Size 4/Root 1 0 R>>\nstartxref\n{xref}\n%%EOF\n").ToString();
         }
 
         [Fact]
