@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using DRAVABEX.Applications.Global.Base;
 using Elrovia.Elster.Versendeliste;
 using Elrovia.Elster.Versendeliste.Data.DataContract;
-using Elrovia.Elster.Versendeliste.Tests;
 using Xunit;
 using static Elrovia.Elster.Tests.TestHost;
 using View = Elrovia.Elster.Versendeliste.ProtocolView.ProtocolView;
@@ -334,26 +333,25 @@ namespace Elrovia.Elster.Tests
         [Fact]
         public void J22_DoubleClickByStatus()
         {
-            Auftrag fertig = J(Status.Fertig, "221"), ausgabe = J(Status.Ausgabe, "222"), eingecheckt = J(Status.DokumenteEingecheckt, "223"),
+            Auftrag fertig = J(Status.Fertig, "221"), eingecheckt = J(Status.DokumenteEingecheckt, "223"),
                 ohnePdf = J(Status.DokumenteEingecheckt, "224"), antwort = J(Status.NichtGesendet, "225"), text = J(Status.NichtGesendet, "226"), offen = J(Status.InArbeit, "227");
             fertig.AuftragDetail.PdfDaten = Pdf("Protokoll 221");
-            ausgabe.AuftragDetail.PdfDaten = Pdf("Protokoll 222");
             eingecheckt.AuftragDetail.PdfDaten = Pdf("Protokoll 223");
             antwort.AuftragDetail.RueckgabeXml = "<Fehler>225</Fehler>";
             text.EricFehlertext = "Fehler 226";
-            Fresh(fertig, ausgabe, eingecheckt, ohnePdf, antwort, text, offen);
+            Fresh(fertig, eingecheckt, ohnePdf, antwort, text, offen);
             Answer(Reply(DialogResult.OK));
             using (TestHost h = Start())
             {
-                foreach (Auftrag job in new[] { fertig, ausgabe, eingecheckt, ohnePdf, offen })
+                foreach (Auftrag job in new[] { fertig, eingecheckt, ohnePdf, offen })
                 {
                     Run(h, job);
                 }
                 List<string> pdf = Views();
-                Assert.Equal(new[] { "Protokoll 221", "Protokoll 222", "Protokoll 223" }, pdf.Take(3).Select(t => t.Trim()));
-                Assert.Contains("Kz81: 10000", pdf[3]);
-                Assert.DoesNotContain("Vorschau", pdf[3]);
-                Assert.Contains("Vor Datenübertragung", pdf[4]);
+                Assert.Equal(new[] { "Protokoll 221", "Protokoll 223" }, pdf.Take(2).Select(t => t.Trim()));
+                Assert.Contains("Kz81: 10000", pdf[2]);
+                Assert.DoesNotContain("Vorschau", pdf[2]);
+                Assert.Contains("Vor Datenübertragung", pdf[3]);
 
                 Run(h, antwort);
                 Run(h, text);

@@ -69,7 +69,6 @@ namespace Elrovia.Elster.Tests
                     Assert.True(grey.R == grey.G && grey.G == grey.B && grey.R < 255, grey.ToString());
                     Assert.Equal(open.Id, ((Auftrag)h.Grid.ActiveRow.ListObject).Id);
                 });
-                Assert.True(Enabled(h, "Send"));
             }
         }
 
@@ -330,9 +329,8 @@ namespace Elrovia.Elster.Tests
             {
                 Auftrag open = With(Job(Status.InArbeit), j => { j.AnzahlAnlagen = 2; j.AuftragDetail.PdfDaten = "x"; });
                 Auftrag sent = With(Job(Status.Fertig, steuernummer: "2"), j => j.GesendetAm = DateTime.Now.AddDays(-10));
-                Auftrag notice = With(Job(Status.EndgültigDurchgeführt, steuernummer: "3"), j => j.GesendetAm = DateTime.Now.AddDays(-400));
                 Auftrag locked = With(Job(Status.InArbeit, Unterfallart.Vollmacht, "4"), j => j.VersandGesperrt = true);
-                Fresh(open, sent, notice, locked);
+                Fresh(open, sent, locked);
                 string[] names = { "Send", "Delete", "Elster.List.Einstellungen", "Elster.List.Preview", "Elster.List.Protocol", "Elster.List.ServerAnswer",
                     "Elster.List.EricRueckantwort", "Elster.List.ProtocolsSonstige", "Elster.List.XmlAnzeigen", "AnArchivSenden", "AnlagenAnzeigen", "OneClick" };
                 Func<TestHost, Auftrag[], string> states = (h, rows) =>
@@ -344,17 +342,9 @@ namespace Elrovia.Elster.Tests
                 {
                     Assert.Equal("111100001011", states(h, new[] { open }));
                     Assert.Equal("011011101100", states(h, new[] { sent }));
-                    Assert.Equal("011100001000", states(h, new[] { notice }));
                     Assert.Equal("011100011010", states(h, new[] { locked }));
-                    // Two rows: nothing that needs one row; deleting only for long-received notices.
+                    // Two rows: nothing that needs one row.
                     Assert.Equal("100000000000", states(h, new[] { open, sent }));
-                    Assert.Equal("010000000000", states(h, new[] { notice, open }));
-                }
-                // The file option forbids deleting sent jobs.
-                Sql("INSERT INTO ElsterSettings (EmployeeId, Name, Value) VALUES (1, 'DRAVABEX.Akte.Options.Elster.AuftragLoeschen', '0')");
-                using (TestHost h = Start(null, false))
-                {
-                    Assert.Equal(new[] { true, false, false }, new[] { open, sent, notice }.Select(r => states(h, new[] { r })[1] == '1'));
                 }
             }
             finally

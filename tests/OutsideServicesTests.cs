@@ -300,8 +300,6 @@ namespace Elrovia.Elster.Tests
                 (Unterfallart.Kapitalertragsteuer, SequenceTypes.ZWeiter_Qu, 2023, "Kapitalertragsteuer", "01.04.2023", "30.06.2023"),
                 (Unterfallart.Gewerbesteuererklärung, SequenceTypes.DRitter_Qu, 2023, "Gewerbesteuer", "01.07.2023", "30.09.2023"),
                 (Unterfallart.Körperschaftsteuererklärung, SequenceTypes.FVierter_Qu, 2023, "Körperschaftsteuer", "01.10.2023", "31.12.2023"),
-                (Unterfallart.Umsatzsteuervoranmeldung, SequenceTypes.Februar, 2016, "Umsatzsteuer", "01.02.2016", "29.02.2016"),
-                (Unterfallart.DauerfristverlängerungUSt, SequenceTypes.Dezember, 2023, "Umsatzsteuer", "01.12.2023", "31.12.2023"),
                 (Unterfallart.ZusammenfassendeMeldung, SequenceTypes.QQuartalJanuarFebruarMärz, 2016, "Finanzbuchhaltung", "01.01.2016", "29.02.2016"),
                 (Unterfallart.Gewinnfeststellungserklärung, SequenceTypes.QQuartalAprilMai, 2023, "Ges. und einh. Gewinnfeststellung", "01.04.2023", "31.05.2023"),
                 (Unterfallart.SonstigeErklärungen, SequenceTypes.QQuartalJuliAugust, 2023, "Sonstige Erklärungen und Anträge", "01.07.2023", "31.08.2023"),

@@ -5,7 +5,7 @@ using Elrovia;
 using Elrovia.Stubs.SqlServer;
 using Xunit;
 
-namespace Elrovia.Elster.Versendeliste.Tests
+namespace Elrovia.Elster.Tests
 {
     /// <summary>
     /// The SQL Server replacement as SqlClient meets it: rewrites, parameter types, NULLs, transactions, errors.

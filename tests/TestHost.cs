@@ -1,7 +1,7 @@
 // Test helpers: a fresh test database, the program started as example/Program.cs starts it, answers to modal dialogs.
 //
 //   TestHost.Fresh(jobs…)       empties the test database and the data folder, then inserts the jobs (EF, with AuftragDetail);
-//                               Start does it by itself when Fresh was not called since the last session.
+//                               Start does it by itself when the test did not call Fresh (only Start uses up a Fresh).
 //   TestHost.Job(status, …)     a job of the default context (office 1, employee 1, 2024) to insert.
 //   TestHost.Insert(jobs…)      inserts jobs; TestHost.Sql(sql, args…) runs MariaDB SQL (@p0, @p1 … = args) on the test database.
 //   TestHost.Start(options, fresh: true) → TestHost (IDisposable): HostApplication.Start<WorkItem> on the UI thread.
@@ -34,6 +34,7 @@ using MySqlConnector;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: Elrovia.Elster.Tests.TestHost.NewTest]
 
 namespace Elrovia.Elster.Tests
 {
@@ -87,6 +88,17 @@ namespace Elrovia.Elster.Tests
                 }
             };
             TdsServer.Start(ConnectionString);
+        }
+
+        /// <summary>
+        /// Before each test: a Fresh of an earlier test that never called Start does not count.
+        /// </summary>
+        internal sealed class NewTestAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+        {
+            public override void Before(MethodInfo methodUnderTest)
+            {
+                _Fresh = false;
+            }
         }
 
         private TestHost(HostSession session)

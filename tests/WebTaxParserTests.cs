@@ -4,7 +4,7 @@ using System.Xml.Linq;
 using RConnect.Definitions;
 using Xunit;
 
-namespace Elrovia.Elster.Versendeliste.Tests
+namespace Elrovia.Elster.Tests
 {
     public class WebTaxParserTests
     {
@@ -41,18 +41,7 @@ namespace Elrovia.Elster.Versendeliste.Tests
         }
 
         [Fact]
-        public void MissingFieldsFallBack()
-        {
-            var parser = new WebTaxParser(Filing("<NutzdatenHeader><Empfaenger>2801</Empfaenger></NutzdatenHeader>", "", "", "<Testmerker>000000000</Testmerker>"));
-
-            // Without StNr the tax-office number stands in; the Aktenzeichen takes the raw (missing) StNr first.
-            Assert.Equal("2801", parser.Steuernummer);
-            Assert.Null(parser.Aktenzeichen);
-            Assert.False(parser.IsTestfall);
-        }
-
-        [Fact]
-        public void NonNumericValuesGiveZero()
+        public void MissingFieldsFallBackAndNonNumericValuesGiveZero()
         {
             var parser = new WebTaxParser(XElement.Parse(
                 "<P><Unterfallart>x</Unterfallart><Zeitraum>2023-01</Zeitraum><NutzdatenHeader><Empfaenger>FA</Empfaenger></NutzdatenHeader><Datensatz><Elster/></Datensatz></P>"));
@@ -60,7 +49,9 @@ namespace Elrovia.Elster.Versendeliste.Tests
             Assert.Equal(0, parser.Unterfallart);
             Assert.Equal(0, parser.Year);
             Assert.Equal(0, parser.FinanzamtsNummer);
+            // Without StNr the tax-office number stands in; the Aktenzeichen takes the raw (missing) StNr first.
             Assert.Equal("0", parser.Steuernummer);
+            Assert.Null(parser.Aktenzeichen);
             Assert.False(parser.IsTestfall);
         }
     }

@@ -46,15 +46,14 @@ namespace Elrovia.Elster.Versendeliste.Controller
 
         /// <summary>
         /// Sets the assessment key of the filing (Rueckuebermittlung/Bescheid, ELSTER's yes/no:
-        /// 1 = assessment data wanted, 2 = not) from the job's flag; only electronic transmission
-        /// brings assessment data back. Filings without the key stay as they are, and so does a
-        /// sent filing shown in the preview.
+        /// 1 = assessment data wanted, 2 = not) from the job's flag. Filings without the key stay
+        /// as they are, and so does a sent filing shown in the preview.
         /// </summary>
         public void AktualisiereBescheidschlüssel(Auftrag auftrag, FallArtBase fallArt, Versandweg versandweg, bool vorschau)
         {
             if (!vorschau || auftrag.GesendetAm == null)
             {
-                string wert = auftrag.BescheidAngefordert && versandweg == Versandweg.Datenträgerübertragung ? "1" : "2";
+                string wert = auftrag.BescheidAngefordert ? "1" : "2";
                 SetzeText(auftrag, "Bescheid", wert, e => e.Parent?.Name.LocalName == "Rueckuebermittlung");
             }
         }

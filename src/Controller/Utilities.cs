@@ -31,15 +31,22 @@ namespace Elrovia.Elster.Versendeliste.Controller
         /// </summary>
         public void ErzeugePostbucheintrag(Database db, int personId, DateTime erstellung, int finanzamtNr, string finanzamtName, string aktenzeichen, int kanzleiId, int mitarbeiterId, int jahr, string betreff, bool mandantIstKanzlei, int angemeldeterMitarbeiterId)
         {
-            string[] namen = { "PersonId", "Eingang", "FinanzamtNr", "Absender", "Aktenzeichen", "KanzleiId", "MitarbeiterId", "Jahr", "Betreff", "MandantIstKanzlei", "ErfasstVon", "ErfasstAm" };
-            object[] werte = { personId, erstellung, finanzamtNr, finanzamtName, aktenzeichen, kanzleiId, mitarbeiterId, jahr, betreff, mandantIstKanzlei, angemeldeterMitarbeiterId, DateTime.Now };
             using (var connection = new SqlConnection(_Settings.ConnectionString))
-            using (var command = new SqlCommand($"INSERT INTO Postbuch ({string.Join(", ", namen)}) VALUES (@{string.Join(", @", namen)})", connection))
+            using (var command = new SqlCommand("INSERT INTO Postbuch (PersonId, Eingang, FinanzamtNr, Absender, Aktenzeichen, KanzleiId, MitarbeiterId, Jahr, Betreff, MandantIstKanzlei, ErfasstVon, ErfasstAm) "
+                + "VALUES (@PersonId, @Eingang, @FinanzamtNr, @Absender, @Aktenzeichen, @KanzleiId, @MitarbeiterId, @Jahr, @Betreff, @MandantIstKanzlei, @ErfasstVon, @ErfasstAm)", connection))
             {
-                for (int i = 0; i < namen.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@" + namen[i], werte[i] ?? DBNull.Value);
-                }
+                command.Parameters.AddWithValue("@PersonId", personId);
+                command.Parameters.AddWithValue("@Eingang", erstellung);
+                command.Parameters.AddWithValue("@FinanzamtNr", finanzamtNr);
+                command.Parameters.AddWithValue("@Absender", (object)finanzamtName ?? DBNull.Value);
+                command.Parameters.AddWithValue("@Aktenzeichen", (object)aktenzeichen ?? DBNull.Value);
+                command.Parameters.AddWithValue("@KanzleiId", kanzleiId);
+                command.Parameters.AddWithValue("@MitarbeiterId", mitarbeiterId);
+                command.Parameters.AddWithValue("@Jahr", jahr);
+                command.Parameters.AddWithValue("@Betreff", (object)betreff ?? DBNull.Value);
+                command.Parameters.AddWithValue("@MandantIstKanzlei", mandantIstKanzlei);
+                command.Parameters.AddWithValue("@ErfasstVon", angemeldeterMitarbeiterId);
+                command.Parameters.AddWithValue("@ErfasstAm", DateTime.Now);
 
                 connection.Open();
                 command.ExecuteNonQuery();

@@ -3,7 +3,7 @@ namespace Dorrinex.Business.Global.EricMtApiWrapper
 {
     public static class EricVersionChecker
     {
-        /// <summary>True when the installed ERiC meets the minimum version; message receives the user text otherwise.</summary>
+        /// <summary>The ERiC stand-in (stubs/Eric) is always the current version, so the minimum is met.</summary>
         public static bool Valid(ref string message)
         {
             return true;

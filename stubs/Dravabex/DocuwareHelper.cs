@@ -34,7 +34,7 @@ namespace DRAVABEX.Applications.Global.Docuware
             {
                 throw new InvalidOperationException("Nicht am Archiv angemeldet.");
             }
-            string dir = Directory.CreateDirectory(Path.Combine(_Root, DateTime.Now.ToString("yyyyMMdd-HHmmss-") + Guid.NewGuid().ToString("N").Substring(0, 8))).FullName;
+            string dir = Directory.CreateDirectory(Path.Combine(_Root, UniqueFolder.Name())).FullName;
             foreach (string file in files)
             {
                 File.Copy(file, Path.Combine(dir, Path.GetFileName(file)), true);

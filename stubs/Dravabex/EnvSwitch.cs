@@ -1,4 +1,4 @@
-// Stand-in helper: on/off switches of the outside programs, read from environment variables.
+// Stand-in helpers: on/off switches of the outside programs from environment variables, and unique folder names.
 using System;
 
 namespace DRAVABEX
@@ -10,6 +10,15 @@ namespace DRAVABEX
         {
             string value = Environment.GetEnvironmentVariable(name);
             return string.IsNullOrEmpty(value) ? fallback : value == "1" || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
+        }
+    }
+
+    internal static class UniqueFolder
+    {
+        /// <summary>A new folder name: yyyyMMdd-HHmmss- and 8 characters of a GUID.</summary>
+        internal static string Name()
+        {
+            return DateTime.Now.ToString("yyyyMMdd-HHmmss-") + Guid.NewGuid().ToString("N").Substring(0, 8);
         }
     }
 }

@@ -5,7 +5,7 @@ namespace DRAVABEX.Extensions
     {
         public static bool HasValue(this string value)
         {
-            return !string.IsNullOrWhiteSpace(value);
+            return !string.IsNullOrEmpty(value);
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
 using Dorrinex.Windows.PDFBase;
 using PdfSharp.Drawing;
@@ -19,24 +18,23 @@ namespace DRAVABEX.Druck.PDFHelper
 {
     public static class PDFHelper
     {
-        /// <summary>Writes inFile to outFile without the text-showing operators whose text contains one of the texts.</summary>
+        /// <summary>
+        /// Writes inFile to outFile without the text-showing operators whose text contains one of the texts; the PDFs
+        /// come from PdfTools (single-byte fonts), so the string operands are the plain text.
+        /// </summary>
         public static void EraseText(string inFile, string outFile, List<string> texts)
         {
             PdfDocument doc = PdfReader.Open(inFile, PdfDocumentOpenMode.Modify);
             foreach (PdfPage page in doc.Pages)
             {
                 CSequence content = ContentReader.ReadContent(page);
-                PdfDictionary font = null;
                 var weg = new List<CObject>();
                 foreach (COperator op in content.OfType<COperator>())
                 {
-                    if (op.OpCode.Name == "Tf")
+                    if (op.OpCode.Name == "Tj" || op.OpCode.Name == "TJ" || op.OpCode.Name == "'" || op.OpCode.Name == "\"")
                     {
-                        font = page.Resources.Elements.GetDictionary("/Font")?.Elements.GetDictionary(((CName)op.Operands[0]).Name);
-                    }
-                    else if (op.OpCode.Name == "Tj" || op.OpCode.Name == "TJ" || op.OpCode.Name == "'" || op.OpCode.Name == "\"")
-                    {
-                        string text = Decode(font, op.Operands[op.Operands.Count - 1]);
+                        CObject operand = op.Operands[op.Operands.Count - 1];
+                        string text = string.Concat((operand is CArray array ? array : new CSequence { operand }).OfType<CString>().Select(c => c.Value));
                         if (texts.Any(t => text.Contains(t)))
                         {
                             weg.Add(op);
@@ -65,46 +63,6 @@ namespace DRAVABEX.Druck.PDFHelper
                 }
             }
             doc.Save(outFile);
-        }
-
-        /// <summary>The text of a string operand (or array of strings) through the font's ToUnicode map; bytes as Latin-1 without one.</summary>
-        private static string Decode(PdfDictionary font, CObject operand)
-        {
-            var strings = operand is CArray array ? array.OfType<CString>() : new[] { operand as CString };
-            string raw = string.Concat(strings.Where(s => s != null).Select(s => s.Value));
-            var map = new Dictionary<int, string>();
-            PdfDictionary cmap = font?.Elements.GetDictionary("/ToUnicode");
-            if (cmap?.Stream != null)
-            {
-                string text = Encoding.ASCII.GetString(cmap.Stream.UnfilteredValue);
-                foreach (Match sec in Regex.Matches(text, @"begin(bfchar|bfrange)(.*?)end\1", RegexOptions.Singleline))
-                {
-                    bool range = sec.Groups[1].Value == "bfrange";
-                    foreach (Match m in Regex.Matches(sec.Groups[2].Value, range ? @"<(\w+)>\s*<(\w+)>\s*<(\w+)>" : @"<(\w+)>\s*<(\w+)>"))
-                    {
-                        int lo = Hex(m.Groups[1].Value), hi = range ? Hex(m.Groups[2].Value) : lo;
-                        string dst = m.Groups[range ? 3 : 2].Value;
-                        for (int c = lo; c <= hi; c++)
-                        {
-                            map[c] = dst.Length > 4 ? string.Concat(Enumerable.Range(0, dst.Length / 4).Select(i => (char)Hex(dst.Substring(i * 4, 4))))
-                                : ((char)(Hex(dst) + c - lo)).ToString();
-                        }
-                    }
-                }
-            }
-            int width = font?.Elements.GetName("/Subtype") == "/Type0" ? 2 : 1;
-            var result = new StringBuilder();
-            for (int i = 0; i + width <= raw.Length; i += width)
-            {
-                int code = width == 2 ? raw[i] << 8 | raw[i + 1] : raw[i];
-                result.Append(map.TryGetValue(code, out string s) ? s : ((char)code).ToString());
-            }
-            return result.ToString();
-        }
-
-        private static int Hex(string hex)
-        {
-            return Convert.ToInt32(hex, 16);
         }
     }
 

@@ -88,9 +88,10 @@ namespace DRAVABEX.Applications.Global.Portal
 
         private static string Root => new ElroviaSettings().PortalRoot;
 
+        /// <summary>A key check: a stand-in never passes it.</summary>
         public static bool IsPortalSbsReweBetaKeyActivated()
         {
-            return EnvSwitch.Get("ELROVIA_PORTAL_SBS_BETA");
+            return false;
         }
 
         public static List<IElsterAntwort> GetElsterAntworten(NachrichtenVerarbeitungsstatus status, int personId)
@@ -223,7 +224,7 @@ namespace DRAVABEX.Applications.Global.Portal
 
         private static string Ausgang(string art, int personId)
         {
-            return Directory.CreateDirectory(Path.Combine(Root, "Ausgang", art, personId.ToString(), DateTime.Now.ToString("yyyyMMdd-HHmmss-") + Guid.NewGuid().ToString("N").Substring(0, 8))).FullName;
+            return Directory.CreateDirectory(Path.Combine(Root, "Ausgang", art, personId.ToString(), UniqueFolder.Name())).FullName;
         }
 
         /// <summary>Copies the files into dir and lists them in the index file; false when there are none or one is missing.</summary>

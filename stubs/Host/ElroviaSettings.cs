@@ -1,4 +1,4 @@
-// Stand-in for the host's settings: connection string and folders from environment variables, with defaults under the user's folder.
+// Stand-in for the host's settings: connection string, folders and MariaDB address from environment variables, with defaults.
 using System;
 using System.IO;
 
@@ -16,6 +16,9 @@ namespace Elrovia
             HelpPath = Read("ELROVIA_HELPPATH", Path.Combine(_DataPath, "Hilfe"));
             PortalRoot = Read("ELROVIA_PORTALROOT", Path.Combine(_DataPath, "Portal"));
             ArchivRoot = Read("ELROVIA_ARCHIVROOT", Path.Combine(_DataPath, "Archiv"));
+            MariaDbHost = Read("ELROVIA_MARIADB_HOST", "127.0.0.1");
+            MariaDbPort = Read("ELROVIA_MARIADB_PORT", "3306");
+            FontDir = Read("ELROVIA_FONTDIR", "/usr/share/fonts/truetype/dejavu");
         }
 
         public string ConnectionString { get; }
@@ -33,6 +36,18 @@ namespace Elrovia
         /// Root folder of the archive stand-in.
         /// </summary>
         public string ArchivRoot { get; }
+
+        /// <summary>
+        /// Host and port of the MariaDB behind the SQL Server stand-in.
+        /// </summary>
+        public string MariaDbHost { get; }
+
+        public string MariaDbPort { get; }
+
+        /// <summary>
+        /// Folder of the DejaVu fonts (Debian's fonts-dejavu-core by default).
+        /// </summary>
+        public string FontDir { get; }
 
         public string DataPath()
         {

@@ -1,7 +1,7 @@
 // Stand-in helper for the outside PDF programs: DejaVu fonts for PDFsharp and plain text PDFs.
-using System;
 using System.Collections.Generic;
 using System.IO;
+using Elrovia;
 using PdfSharp.Drawing;
 using PdfSharp.Fonts;
 using PdfSharp.Pdf;
@@ -11,9 +11,6 @@ namespace PdfViewer
     internal static class PdfTools
     {
         private static readonly object _Lock = new object();
-
-        /// <summary>Font folder: env ELROVIA_FONTDIR, else Debian's fonts-dejavu-core.</summary>
-        private static string FontDir => Environment.GetEnvironmentVariable("ELROVIA_FONTDIR") ?? "/usr/share/fonts/truetype/dejavu";
 
         /// <summary>DejaVu Sans (bold) for any family, single-byte WinAnsi text so the content stream holds plain strings.</summary>
         internal static XFont Font(double size, bool bold = false)
@@ -33,8 +30,6 @@ namespace PdfViewer
         {
             var doc = new PdfDocument();
             XFont titleFont = Font(14, true), font = Font(9);
-            XGraphics g = null;
-            double y = 0;
             var all = new List<string>();
             foreach (string line in lines)
             {
@@ -46,22 +41,24 @@ namespace PdfViewer
                 }
                 while (rest.Length > 0);
             }
+            XGraphics NewPage()
+            {
+                XGraphics page = XGraphics.FromPdfPage(doc.AddPage());
+                page.DrawString(title ?? string.Empty, titleFont, XBrushes.Black, 42, 60);
+                return page;
+            }
+            XGraphics g = NewPage();
+            double y = 90;
             foreach (string line in all)
             {
-                if (g == null || y > 800)
+                if (y > 800)
                 {
-                    g?.Dispose();
-                    g = XGraphics.FromPdfPage(doc.AddPage());
-                    g.DrawString(title ?? string.Empty, titleFont, XBrushes.Black, 42, 60);
+                    g.Dispose();
+                    g = NewPage();
                     y = 90;
                 }
                 g.DrawString(line, font, XBrushes.Black, 42, y);
                 y += 12;
-            }
-            if (g == null)
-            {
-                g = XGraphics.FromPdfPage(doc.AddPage());
-                g.DrawString(title ?? string.Empty, titleFont, XBrushes.Black, 42, 60);
             }
             g.Dispose();
             return Save(doc);
@@ -85,7 +82,7 @@ namespace PdfViewer
 
             public byte[] GetFont(string faceName)
             {
-                return File.ReadAllBytes(Path.Combine(FontDir, faceName + ".ttf"));
+                return File.ReadAllBytes(Path.Combine(new ElroviaSettings().FontDir, faceName + ".ttf"));
             }
         }
     }

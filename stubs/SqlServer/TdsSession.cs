@@ -114,10 +114,11 @@ namespace Elrovia.Stubs.SqlServer
                 int b = password[i] ^ 0xA5;
                 password[i] = (byte)(b >> 4 | (b & 0x0F) << 4);
             }
+            var settings = new ElroviaSettings();
             var mariaDb = new MySqlConnectionStringBuilder
             {
-                Server = Environment.GetEnvironmentVariable("ELROVIA_MARIADB_HOST") ?? "127.0.0.1",
-                Port = uint.Parse(Environment.GetEnvironmentVariable("ELROVIA_MARIADB_PORT") ?? "3306"),
+                Server = settings.MariaDbHost,
+                Port = uint.Parse(settings.MariaDbPort),
                 UserID = user,
                 Password = Encoding.Unicode.GetString(password),
                 Database = database,

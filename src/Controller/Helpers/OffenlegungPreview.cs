@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
@@ -20,12 +19,6 @@ namespace Elrovia.Elster.Versendeliste.Controller.Helpers
     /// </summary>
     public class OffenlegungPreview
     {
-        /// <summary>
-        /// Whether the last CheckDirugProperties found only DiFin data (the preview's reply then
-        /// belongs to the DiFin route).
-        /// </summary>
-        private bool _NurDiFin;
-
         /// <summary>
         /// A company under the securities trading act (by case type or &lt;WpHG&gt;) must disclose
         /// the responsibility statement (§ 114 WpHG, § 264 Abs. 2 Satz 3 HGB); false with a message
@@ -54,7 +47,6 @@ namespace Elrovia.Elster.Versendeliste.Controller.Helpers
             eBilanzPfad = Datei(auftrag, "EBilanz");
             diFinPfad = Datei(auftrag, "DiFin");
             rechtsform = Wert(auftrag, "Rechtsform");
-            _NurDiFin = eBilanzPfad == string.Empty && diFinPfad != string.Empty;
 
             string fehlt = (rechtsform == string.Empty ? "\n- die Rechtsform" : string.Empty)
                 + (eBilanzPfad == string.Empty && diFinPfad == string.Empty ? "\n- die Daten der E-Bilanz oder des Digitalen Finanzberichts" : string.Empty);
@@ -69,40 +61,13 @@ namespace Elrovia.Elster.Versendeliste.Controller.Helpers
 
         /// <summary>
         /// Renders the disclosure XML as an HTML page in a new temporary folder of its own and
-        /// returns the page's path. When the XML is not well-formed, no page is written; a reply
-        /// naming the error (UTF-7) is written beside it and named by the ref of the data route
-        /// (diFinPreview when only DiFin data was found, else eBilanzPreview).
+        /// returns the page's path. The caller calls it only after CheckDirugProperties found the
+        /// legal form in that XML, so it is well-formed; the refs stay as they are.
         /// </summary>
         public string CreatePreview(string elsterXml, ref string eBilanzPreview, ref string diFinPreview)
         {
             string ordner = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Offenlegung_" + Guid.NewGuid().ToString("N"))).FullName;
             string seite = Path.Combine(ordner, "Vorschau.html");
-            if (string.IsNullOrWhiteSpace(elsterXml))
-            {
-                return seite;
-            }
-
-            XDocument dokument;
-            try
-            {
-                dokument = XDocument.Parse(elsterXml);
-            }
-            catch (XmlException ex)
-            {
-                string antwort = Path.Combine(ordner, "Rueckgabe.xml");
-                File.WriteAllText(antwort, new XElement("Rueckgabe", new XElement("Fehler", ex.Message)).ToString(), Encoding.UTF7);
-                if (_NurDiFin)
-                {
-                    diFinPreview = antwort;
-                }
-                else
-                {
-                    eBilanzPreview = antwort;
-                }
-
-                return seite;
-            }
-
             var xsl = new XslCompiledTransform();
             using (var reader = XmlReader.Create(new StringReader(Properties.Resources.DigitalerFinanzberichtPreviewXslt)))
             {
@@ -113,7 +78,7 @@ namespace Elrovia.Elster.Versendeliste.Controller.Helpers
             argumente.AddParam("titel", string.Empty, "Offenlegung");
             using (var ziel = File.Create(seite))
             {
-                xsl.Transform(dokument.CreateReader(), argumente, ziel);
+                xsl.Transform(XDocument.Parse(elsterXml).CreateReader(), argumente, ziel);
             }
 
             return seite;

@@ -43,8 +43,6 @@ namespace Basis.Windows.Forms.Browser
     {
         private readonly object _Owner;
         private readonly BandColumn _Column;
-        private object _Value;
-        private bool _HasOwnValue;
 
         internal DataGridRowCell(object owner, BandColumn column)
         {
@@ -54,19 +52,8 @@ namespace Basis.Windows.Forms.Browser
 
         public object Value
         {
-            get { return _HasOwnValue ? _Value : _Column.Property.GetValue(_Owner); }
-            set
-            {
-                if (_Column.Property.CanWrite)
-                {
-                    _Column.Property.SetValue(_Owner, value);
-                }
-                else
-                {
-                    _Value = value;
-                    _HasOwnValue = true;
-                }
-            }
+            get { return _Column.Property.GetValue(_Owner); }
+            set { _Column.Property.SetValue(_Owner, value); }
         }
 
         /// <summary>

@@ -13,7 +13,7 @@ using SWF = System.Windows.Forms;
 namespace Basis.Windows.Forms.Browser
 {
     /// <summary>
-    /// Binds a list (or a DataGridSourceHierarchical) as rows with one band per hierarchy level. Setting DataSource
+    /// Binds a DataGridSourceHierarchical as rows with one band per hierarchy level. Setting DataSource
     /// builds Rows at once; the inner grid is filled only once the control has a window handle.
     /// </summary>
     public class DataGridView : Control
@@ -34,7 +34,7 @@ namespace Basis.Windows.Forms.Browser
 
         private static readonly Image NoImage = new Bitmap(1, 1);
 
-        private object _DataSource;
+        private DataGridSourceHierarchical _DataSource;
         private List<BandObject> _Bands = new List<BandObject>();
         private DataGridRow _ActiveRow;
         private List<DataGridRow> _Selected = new List<DataGridRow>();
@@ -150,7 +150,7 @@ namespace Basis.Windows.Forms.Browser
             }
         }
 
-        public object DataSource
+        public DataGridSourceHierarchical DataSource
         {
             get { return _DataSource; }
             set
@@ -226,13 +226,12 @@ namespace Basis.Windows.Forms.Browser
         {
             object oldActive = _ActiveRow?.ListObject;
             int oldSelected = _Selected.Count;
-            var hierarchical = _DataSource as DataGridSourceHierarchical;
-            IList list = hierarchical != null ? hierarchical.GetData() : _DataSource as IList;
+            IList list = _DataSource?.GetData();
 
             // One band per level, as long as the items have a HistoryObjects list.
             _Bands = new List<BandObject>();
             Type type = list == null ? null : ItemType(list.GetType()) ?? (list.Count > 0 ? list[0]?.GetType() : null);
-            for (int i = 0; type != null && i < (hierarchical?.BandCount ?? 2); i++)
+            for (int i = 0; type != null && i < _DataSource.BandCount; i++)
             {
                 var band = new BandObject(type);
                 _Bands.Add(band);

@@ -1,4 +1,4 @@
-// Stand-in for the host's master data of a person (client data and tax offices) from what the host registered.
+// Stand-in for the host's master data of a person: client data from what the host registered, no tax offices.
 using System.Collections.Generic;
 using Elrovia.Data.Cache.DataObjects;
 using Elrovia.Framework.Library.Services;
@@ -18,15 +18,13 @@ namespace Elrovia.Data.Cache
         public static Dictionary<int, ClientCache> RegisteredClients { get; } = new Dictionary<int, ClientCache>();
 
         /// <summary>
-        /// Tax offices, registered by the host.
-        /// </summary>
-        public static TaxOfficeList RegisteredTaxOffices { get; } = new TaxOfficeList();
-
-        /// <summary>
         /// The person's client data, or null when none is registered.
         /// </summary>
         public ClientCache Clients { get; }
 
-        public TaxOfficeList TaxOffices => RegisteredTaxOffices;
+        /// <summary>
+        /// Empty: the tax-office master data is the host's and is not here.
+        /// </summary>
+        public TaxOfficeList TaxOffices { get; } = new TaxOfficeList();
     }
 }

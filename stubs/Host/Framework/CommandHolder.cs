@@ -19,11 +19,6 @@ namespace Elrovia.Framework.Library.Commands
 
         public IList<string> Sites { get; set; }
 
-        /// <summary>
-        /// Item type per site (null: Type in every site).
-        /// </summary>
-        public List<CommandTypes> SiteTypes { get; set; }
-
         public CommandViewStyle ViewStyle { get; set; }
 
         public string ToolTip { get; set; }

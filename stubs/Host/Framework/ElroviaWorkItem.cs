@@ -117,7 +117,7 @@ namespace Elrovia.Framework.Library
         }
 
         /// <summary>
-        /// A holder for the UI sites named; siteTypes gives the item type per site. The command itself is created in Commands.
+        /// A holder for the UI sites named (siteTypes is not used by this stand-in). The command itself is created in Commands.
         /// </summary>
         protected CommandHolder BuildCommand(CommandTypes type, string name, string text, Icon image, IList<string> sites, List<CommandTypes> siteTypes)
         {
@@ -125,7 +125,7 @@ namespace Elrovia.Framework.Library
             {
                 _ = Commands[name];
             }
-            return new CommandHolder { Type = type, Name = name, Text = text, Image = image, Sites = sites ?? new List<string>(), SiteTypes = siteTypes };
+            return new CommandHolder { Type = type, Name = name, Text = text, Image = image, Sites = sites ?? new List<string>() };
         }
 
         /// <summary>

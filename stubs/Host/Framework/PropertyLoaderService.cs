@@ -1,5 +1,4 @@
 // Stand-in for the host's service that loads a document's serialised properties, and the serializer service.
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -11,10 +10,6 @@ namespace Elrovia.Framework.Library.WorkItemProperties
     {
         private readonly string _Folder;
 
-        public PropertyLoaderService()
-        {
-        }
-
         /// <summary>
         /// A store that keeps each document's properties as a file "{key}.xml" in folder.
         /// </summary>
@@ -24,22 +19,17 @@ namespace Elrovia.Framework.Library.WorkItemProperties
         }
 
         /// <summary>
-        /// Serialised properties by document id, beside those of the folder.
-        /// </summary>
-        public Dictionary<int, string> PropertyStrings { get; } = new Dictionary<int, string>();
-
-        /// <summary>
         /// The document's serialised properties, or null.
         /// </summary>
         public string GetPropertyString(int documentId)
         {
-            return PropertyStrings.TryGetValue(documentId, out string xml) ? xml : Load(documentId.ToString(CultureInfo.InvariantCulture));
+            return Load(documentId.ToString(CultureInfo.InvariantCulture));
         }
 
         internal string Load(string key)
         {
-            string file = _Folder == null ? null : Path.Combine(_Folder, key + ".xml");
-            return file != null && File.Exists(file) ? File.ReadAllText(file) : null;
+            string file = Path.Combine(_Folder, key + ".xml");
+            return File.Exists(file) ? File.ReadAllText(file) : null;
         }
 
         internal void Save(string key, string xml)

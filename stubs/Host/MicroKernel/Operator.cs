@@ -13,7 +13,6 @@ namespace Elrovia.Elster.MicroKernel
     public class Operator
     {
         private readonly string _Password;
-        private bool _Unlocked;
 
         public Operator(Database db, DocumentCache cache, ServiceCollection services)
         {
@@ -26,12 +25,12 @@ namespace Elrovia.Elster.MicroKernel
         public IntPtr ViewContainer { get; set; }
 
         /// <summary>
-        /// True when the file is password protected and the check failed: the password is asked until it is given
-        /// once right; a file without password passes.
+        /// True when the file is password protected and the check failed: the password is asked every time;
+        /// a file without password passes.
         /// </summary>
         public bool PasswordCheck(int personId, int documentId, ContextData ctx)
         {
-            if (string.IsNullOrEmpty(_Password) || _Unlocked)
+            if (string.IsNullOrEmpty(_Password))
             {
                 return false;
             }
@@ -43,9 +42,8 @@ namespace Elrovia.Elster.MicroKernel
                 form.Controls.AddRange(new Control[] { text, ok, cancel });
                 form.AcceptButton = ok;
                 form.CancelButton = cancel;
-                _Unlocked = form.ShowDialog() == DialogResult.OK && text.Text == _Password;
+                return form.ShowDialog() != DialogResult.OK || text.Text != _Password;
             }
-            return !_Unlocked;
         }
     }
 }
