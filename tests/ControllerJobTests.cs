@@ -118,6 +118,7 @@ namespace Elrovia.Elster.Tests
                 Ui(() => h.Session.Select(rows));
                 Assert.True(h.Execute("Send"));
                 Assert.Equal(new[] { "41", "42" }, listed);
+                Assert.Equal("Gesendet", Ui(() => All(h.Grid).OfType<DataGridView>().First().Rows.Cast<DataGridViewRow>().Single(r => r.Tag == h.Row(ok.Id)).Cells["Status"].Value));
                 Assert.Contains(Dialogs, d => d.StartsWith("Elster-Versand: Nicht versendet") && d.Contains("kein wohlgeformtes XML"));
             }
 

@@ -357,23 +357,24 @@ namespace Elrovia.Elster.Tests
         {
             var guid = Guid.NewGuid();
             string filing(string idMandant) => $"<Portalauftrag {idMandant} IdMitarbeiter=\"5\" Erstellung=\"2024-03-05T10:15:00\" Betreff=\"UStVA März\">" +
-                $"<Portal><MeldungsId>{guid}</MeldungsId><Transferticket>tt23</Transferticket><Kopf><Verfahren>ElsterAnmeldung</Verfahren><DatenArt>UStVA</DatenArt>" +
+                $"<Portal><ID>{guid}</ID><Transferticket>tt23</Transferticket><Kopf><Verfahren>ElsterAnmeldung</Verfahren><DatenArt>UStVA</DatenArt>" +
                 "<Testmerker>700000004</Testmerker><EricVersion>41.2.6</EricVersion></Kopf><Meta><Unterfallart>50</Unterfallart><Zeitraum>2024</Zeitraum>" +
                 "<StNr>9198012345678</StNr><Aktenzeichen>AZ-23</Aktenzeichen></Meta><NutzdatenHeader><Empfaenger>9198</Empfaenger></NutzdatenHeader>" +
                 "<Datensatz><Elster xmlns=\"http://www.elster.de/elsterxml/schema/v11\"><Kz81>1000</Kz81></Elster></Datensatz></Portal></Portalauftrag>";
             Fresh();
-            Write(Portal("Auftraege", "Ok", "1", "online-23.xml"), filing("IdMandant=\"1\""));
-            Write(Portal("Auftraege", "Ok", "1", "ohne-mandant.xml"), filing(""));
+            // A central file gets the filings of every client: this one is another client's than the opened person's.
+            Write(Portal("Auftraege", "Ok", "7", "online-23.xml"), filing("IdMandant=\"7\""));
+            Write(Portal("Auftraege", "Ok", "7", "ohne-mandant.xml"), filing(""));
             Sql("INSERT INTO ElsterSettings (EmployeeId, Name, Value) VALUES (1, 'DRAVABEX.Akte.Options.Elster.Postbucheintrag.50', 'true')");
-            using (TestHost h = Start())
+            using (TestHost h = Start(new HostStartOptions { Aktentyp = 4 }))
             {
             }
-            Assert.Equal("1|2|50|2024|5|1|tt23|1|UStVA März|9198|41.2.6|9198012345678|Mandant 1|1|2024-03-05 10:15:00",
+            Assert.Equal("7|2|50|2024|5|1|tt23|1|UStVA März|9198|41.2.6|9198012345678|Mandant 7|7|2024-03-05 10:15:00",
                 Sql("SELECT CONCAT_WS('|', PersonId, Status, Fallart, Jahr, MitarbeiterId, KanzleiId, Transferticket, Testfall, Betreff, FinanzamtNr, EricVersion, Steuernummer, Kurzname, Nummer, DATE_FORMAT(GesendetAm, '%Y-%m-%d %H:%i:%s')) FROM ElsterAuftrag WHERE Guid = @p0", guid.ToString()).Single());
             Assert.Contains("<Kz81>1000</Kz81>", Sql("SELECT ElsterXml FROM ElsterAuftragDetail").Single());
-            Assert.Equal("1|9198|AZ-23|2024|UStVA März", Sql("SELECT CONCAT_WS('|', PersonId, FinanzamtNr, Aktenzeichen, Jahr, Betreff) FROM Postbuch").Single());
-            Assert.True(File.Exists(Portal("Verarbeitet", "Auftraege", "1", "online-23.xml")));
-            Assert.Equal(new[] { "ohne-mandant.xml" }, Directory.GetFiles(Portal("Auftraege", "Ok", "1")).Select(Path.GetFileName));
+            Assert.Equal("7|9198|AZ-23|2024|UStVA März", Sql("SELECT CONCAT_WS('|', PersonId, FinanzamtNr, Aktenzeichen, Jahr, Betreff) FROM Postbuch").Single());
+            Assert.True(File.Exists(Portal("Verarbeitet", "Auftraege", "7", "online-23.xml")));
+            Assert.Equal(new[] { "ohne-mandant.xml" }, Directory.GetFiles(Portal("Auftraege", "Ok", "7")).Select(Path.GetFileName));
         }
 
         [Fact]
@@ -385,9 +386,9 @@ namespace Elrovia.Elster.Tests
             Auftrag offenlegung = Job(Status.DatenübertragungWarteschlange, Unterfallart.Offenlegung, "3", a => { a.Guid = g3; a.DocumentId = 243; });
             Fresh(erfolg, fehler, offenlegung);
             Write(Portal("Antworten", "Ok", "1", "antwort-24.xml"), "<Nachricht>" +
-                $"<Elster><MeldungsId>{g1}</MeldungsId><Status>Erfolg</Status><Zeitstempel>2024-03-10T09:00:00</Zeitstempel><Sendedatum>2024-03-10T08:59:00</Sendedatum><Transferticket>tt24</Transferticket></Elster>" +
-                $"<Elster><MeldungsId>{g2}</MeldungsId><Status>Fehler</Status><Zeitstempel>2024-03-10T09:01:00</Zeitstempel><FehlerCode>610301</FehlerCode><Fehlertext>Nutzdaten abgelehnt</Fehlertext></Elster>" +
-                $"<Offenlegung><MeldungsId>{g3}</MeldungsId><Status>Erfolg</Status><Zeitstempel>2024-03-11T10:00:00</Zeitstempel><Sendedatum>2024-03-11T09:00:00</Sendedatum><Auftragsnummer>AN-24</Auftragsnummer></Offenlegung></Nachricht>");
+                $"<Elster><ID>{g1}</ID><Status>Erfolg</Status><Zeitstempel>2024-03-10T09:00:00</Zeitstempel><Sendedatum>2024-03-10T08:59:00</Sendedatum><Transferticket>tt24</Transferticket></Elster>" +
+                $"<Elster><ID>{g2}</ID><Status>Fehler</Status><Zeitstempel>2024-03-10T09:01:00</Zeitstempel><FehlerCode>610301</FehlerCode><Fehlertext>Nutzdaten abgelehnt</Fehlertext></Elster>" +
+                $"<Offenlegung><ID>{g3}</ID><Status>Erfolg</Status><Zeitstempel>2024-03-11T10:00:00</Zeitstempel><Sendedatum>2024-03-11T09:00:00</Sendedatum><Auftragsnummer>AN-24</Auftragsnummer></Offenlegung></Nachricht>");
             byte[] pdf = Protokoll();
             Write(Portal("Protokolle", "Ok", "1", g1 + ".pdf"), pdf);
             using (var zip = new ZipOutputStream(File.Create(Portal("Protokolle", "Ok", "1", g2 + ".zip"))) { Password = "<ZIP_PASSWORD>" })
@@ -421,7 +422,7 @@ namespace Elrovia.Elster.Tests
             Guid bekannt = Guid.NewGuid();
             Auftrag job = Job(Status.DatenübertragungWarteschlange, Unterfallart.Umsatzsteuervoranmeldung, "1", a => a.Guid = bekannt);
             Fresh(job);
-            string element(Guid g, int tage) => $"<Elster><MeldungsId>{g}</MeldungsId><Status>Erfolg</Status><Zeitstempel>{DateTime.Today.AddDays(-tage):s}</Zeitstempel><Transferticket>tt-r</Transferticket></Elster>";
+            string element(Guid g, int tage) => $"<Elster><ID>{g}</ID><Status>Erfolg</Status><Zeitstempel>{DateTime.Today.AddDays(-tage):s}</Zeitstempel><Transferticket>tt-r</Transferticket></Elster>";
             Write(Portal("Antworten", "Ok", "1", "alt.xml"), $"<N>{element(Guid.NewGuid(), 31)}</N>");
             Write(Portal("Antworten", "Ok", "1", "jung.xml"), $"<N>{element(Guid.NewGuid(), 5)}</N>");
             Write(Portal("Antworten", "Ok", "1", "gemischt.xml"), $"<N>{element(bekannt, 1)}{element(Guid.NewGuid(), 1)}</N>");

@@ -75,7 +75,7 @@ namespace DRAVABEX.Applications.Global.Portal
     /// <summary>
     /// The portal as folders under the portal root. Incoming: Antworten, Protokolle, Auftraege, each
     /// &lt;kind&gt;\&lt;status&gt;\&lt;personId&gt;\&lt;file&gt; (status Ok or Ungelesen; person id 0 asks for all persons).
-    /// A reply file is the reply XML, its name the message id; a protocol file is &lt;MeldungsId&gt;.zip or .pdf;
+    /// A reply file is the reply XML (each block's &lt;ID&gt; the job's MeldungsId), its name the message id; a protocol file is &lt;MeldungsId&gt;.zip or .pdf;
     /// a filing file is &lt;Portalauftrag IdMandant IdMitarbeiter Erstellung Betreff&gt; around the filing element.
     /// Set…Verarbeitet moves the files to Verarbeitet\&lt;kind&gt;\&lt;personId&gt;. Outgoing: Ausgang\OneClick and
     /// Ausgang\Nachrichten, one folder per upload or message with Auftrag.xml/Nachricht.xml and the files;

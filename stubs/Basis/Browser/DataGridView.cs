@@ -14,7 +14,8 @@ namespace Basis.Windows.Forms.Browser
 {
     /// <summary>
     /// Binds a DataGridSourceHierarchical as rows with one band per hierarchy level. Setting DataSource
-    /// builds Rows at once; the inner grid is filled only once the control has a window handle.
+    /// builds Rows at once; the inner grid is filled only once the control has a window handle. As a bound grid,
+    /// it shows the bound objects' current values, and applies its appearance rules to them, whenever a row is drawn.
     /// </summary>
     public class DataGridView : Control
     {
@@ -26,7 +27,8 @@ namespace Basis.Windows.Forms.Browser
             AllowUserToDeleteRows = false,
             AllowUserToResizeRows = false,
             RowHeadersVisible = false,
-            SelectionMode = DataGridViewSelectionMode.FullRowSelect
+            SelectionMode = DataGridViewSelectionMode.FullRowSelect,
+            VirtualMode = true
         };
 
         private readonly TextBox _Filter = new TextBox { Name = "Filter", Dock = DockStyle.Fill };
@@ -80,6 +82,8 @@ namespace Basis.Windows.Forms.Browser
                     AfterRowSelectionChanged?.Invoke(this, EventArgs.Empty);
                 }
             };
+            _Grid.CellValueNeeded += (s, e) => e.Value = CellValue(_Grid.Rows[e.RowIndex], _Grid.Columns[e.ColumnIndex]);
+            _Grid.RowPrePaint += (s, e) => ApplyRules(new[] { _Grid.Rows[e.RowIndex] });
             _Grid.CellDoubleClick += (s, e) =>
             {
                 if (e.RowIndex >= 0)
@@ -206,7 +210,7 @@ namespace Basis.Windows.Forms.Browser
         {
             if (IsHandleCreated)
             {
-                ApplyRules();
+                ApplyRules(_Grid.Rows.Cast<DataGridViewRow>());
             }
         }
 
@@ -303,7 +307,7 @@ namespace Basis.Windows.Forms.Browser
         }
 
         /// <summary>
-        /// Columns of band 0 as set by InitializeLayout; a grid row per visible row; values of shown columns only.
+        /// Columns of band 0 as set by InitializeLayout; a grid row per visible row.
         /// </summary>
         private void FillGrid()
         {
@@ -332,30 +336,33 @@ namespace Basis.Windows.Forms.Browser
             _FilterBar.Visible = _Bands[0].ShowFilterRow;
             foreach (DataGridRow row in VisibleRows(Rows))
             {
-                DataGridViewRow gridRow = _Grid.Rows[_Grid.Rows.Add()];
-                gridRow.Tag = row;
-                foreach (DataGridViewColumn gridColumn in _Grid.Columns)
-                {
-                    if (gridColumn.Visible && row.Cells.TryGetValue(gridColumn.Name, out DataGridRowCell cell))
-                    {
-                        gridRow.Cells[gridColumn.Index].Value = gridColumn is DataGridViewImageColumn ? cell.Value ?? NoImage : cell.Text;
-                        if (row.Band != _Bands[0] && gridColumn == _Grid.Columns.Cast<DataGridViewColumn>().First(c => c.Visible))
-                        {
-                            // A history row is indented under its parent.
-                            gridRow.Cells[gridColumn.Index].Value = "    " + cell.Text;
-                        }
-                    }
-                }
+                _Grid.Rows[_Grid.Rows.Add()].Tag = row;
             }
-            ApplyRules();
+            ApplyRules(_Grid.Rows.Cast<DataGridViewRow>());
+        }
+
+        /// <summary>
+        /// The current value of a shown column's cell; a history row is indented under its parent.
+        /// </summary>
+        private object CellValue(DataGridViewRow gridRow, DataGridViewColumn gridColumn)
+        {
+            if (!(gridRow.Tag is DataGridRow row) || !gridColumn.Visible || !row.Cells.TryGetValue(gridColumn.Name, out DataGridRowCell cell))
+            {
+                return null;
+            }
+            if (gridColumn is DataGridViewImageColumn)
+            {
+                return cell.Value ?? NoImage;
+            }
+            return row.Band != _Bands[0] && gridColumn == _Grid.Columns.Cast<DataGridViewColumn>().First(c => c.Visible) ? "    " + cell.Text : cell.Text;
         }
 
         /// <summary>
         /// Colours rows and cells by the rules of each row's band; a rule that fails leaves its row unstyled.
         /// </summary>
-        private void ApplyRules()
+        private void ApplyRules(IEnumerable<DataGridViewRow> gridRows)
         {
-            foreach (DataGridViewRow gridRow in _Grid.Rows)
+            foreach (DataGridViewRow gridRow in gridRows)
             {
                 var row = (DataGridRow)gridRow.Tag;
                 gridRow.DefaultCellStyle = null;

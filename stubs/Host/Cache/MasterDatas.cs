@@ -1,7 +1,8 @@
-// Stand-in for the host's master data of a person: client data from what the host registered, no tax offices.
+// Stand-in for the host's master data of a person: client data as the host registered it or as the start options make it, no tax offices.
 using System.Collections.Generic;
 using Elrovia.Data.Cache.DataObjects;
 using Elrovia.Framework.Library.Services;
+using Elrovia.Host;
 
 namespace Elrovia.Data.Cache
 {
@@ -9,7 +10,7 @@ namespace Elrovia.Data.Cache
     {
         public MasterDatas(Database db, int personId, int option, int mitarbeiterId)
         {
-            Clients = RegisteredClients.TryGetValue(personId, out ClientCache clients) ? clients : null;
+            Clients = RegisteredClients.TryGetValue(personId, out ClientCache clients) ? clients : new HostStartOptions { PersonId = personId }.CreateCache().Clients;
         }
 
         /// <summary>
@@ -18,7 +19,7 @@ namespace Elrovia.Data.Cache
         public static Dictionary<int, ClientCache> RegisteredClients { get; } = new Dictionary<int, ClientCache>();
 
         /// <summary>
-        /// The person's client data, or null when none is registered.
+        /// The person's client data: as registered, else as the start options make it for this person.
         /// </summary>
         public ClientCache Clients { get; }
 

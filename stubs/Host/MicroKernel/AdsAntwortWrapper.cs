@@ -7,7 +7,7 @@ using System.Xml.Linq;
 namespace Elrovia.Elster.MicroKernel.Contract
 {
     /// <summary>
-    /// Reads the child elements of a reply, e.g. &lt;Elster&gt;&lt;MeldungsId&gt;guid&lt;/MeldungsId&gt;
+    /// Reads the child elements of a reply, e.g. &lt;Elster&gt;&lt;ID&gt;guid (the message id)&lt;/ID&gt;
     /// &lt;Status&gt;Erfolg|Fehler|ZwischenBestaetigung&lt;/Status&gt;&lt;Zeitstempel&gt;, &lt;Sendedatum&gt;
     /// (xs:dateTime), &lt;Transferticket&gt;, &lt;Auftragsnummer&gt;, &lt;FehlerCode&gt; (int), &lt;Fehlertext&gt;&lt;/Elster&gt;.
     /// Missing elements give null (Zeitstempel: default DateTime; Status: Unbekannt).
@@ -16,7 +16,7 @@ namespace Elrovia.Elster.MicroKernel.Contract
     {
         public AdsAntwortWrapper(XElement element)
         {
-            MeldungsId = (Guid?)Child(element, "MeldungsId");
+            MeldungsId = (Guid?)Child(element, "ID");
             Enum.TryParse((string)Child(element, "Status"), true, out NachrichtenStatus status);
             Status = status;
             Zeitstempel = (DateTime?)Child(element, "Zeitstempel") ?? new DateTime();

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using Basis.DataLayer;
 using Basis.Tools;
@@ -148,7 +149,24 @@ namespace Elrovia.Host
             // The host's Windows always has TEMP set.
             Environment.SetEnvironmentVariable("TEMP", Environment.GetEnvironmentVariable("TEMP") ?? Path.GetTempPath());
             ReweApplicationSettings.SetupTypeOverride = options.SetupType;
+            Application.ThreadException -= ShowException;
+            Application.ThreadException += ShowException;
             return new HostSession(new TWorkItem(), options, settings);
+        }
+
+        /// <summary>
+        /// What .NET Framework does with an exception in an event handler: the exception dialog; "Abort" ends the
+        /// program, "Ignore" goes on with the list (Mono, without a handler, ends the program at once).
+        /// </summary>
+        private static void ShowException(object sender, ThreadExceptionEventArgs e)
+        {
+            using (var dialog = new ThreadExceptionDialog(e.Exception))
+            {
+                if (dialog.ShowDialog() == DialogResult.Abort)
+                {
+                    Application.Exit();
+                }
+            }
         }
     }
 
