@@ -64,14 +64,18 @@ namespace Elrovia.Elster.Versendeliste
                 // Zips before the finally block deletes the working folder.
                 ZipFiles.ErzeugeZipFile(dirFalldaten.FullName, filenameSupportfall);
             }
-            catch (DirectoryNotFoundException)
+            catch (DirectoryNotFoundException ex)
             {
                 WacLog.Trace.TraceEvent(TraceEventType.Error, 1,
                     string.Format("Das Verzeichnis {0} konnte nicht gelöscht werden", dirFalldaten));
+                MessageBox.Show("Das Archiv " + filenameSupportfall + " konnte nicht erstellt werden: " + ex.Message);
+                return;
             }
             catch (Exception ex)
             {
-                WacLog.Trace.TraceEvent(TraceEventType.Error, 1, ex.StackTrace);
+                WacLog.Trace.TraceEvent(TraceEventType.Error, 1, ex.ToString());
+                MessageBox.Show("Das Archiv " + filenameSupportfall + " konnte nicht erstellt werden: " + ex.Message);
+                return;
             }
             finally
             {
@@ -80,7 +84,7 @@ namespace Elrovia.Elster.Versendeliste
                 if (Directory.Exists(dirFalldaten.FullName)) { dirFalldaten.Delete(true); }
             }
 
-            // The success message is shown even when an error was caught and logged above.
+            // Reached only when the archive was written; an error above is reported instead.
             MessageBox.Show("Das Archiv " + filenameSupportfall + " wurde erstellt.");
             Process.Start(Path.Combine(_ElroviaSettings.DataPath(), "Protokolle"));
         }
@@ -111,7 +115,7 @@ namespace Elrovia.Elster.Versendeliste
                         continue;
 
                     // An ID that is not a valid Guid throws FormatException here, which the caller
-                    // catches and logs.
+                    // catches, logs and reports.
                     if (_Auftrag.Guid.Value == (new Guid(elsterId.Value)))
                     {
                         messages.Add(new XElement("Message",

@@ -808,7 +808,7 @@ namespace Elrovia.Elster.Versendeliste
             }
             else
             {
-                var auftragController = new Controller.Operator(_ElsterContext, Cache.Employees.DefaultEmployee.ID, Services.Get<Basis.DataLayer.DataContext>(), this.Cache, Services);
+                using var auftragController = new Controller.Operator(_ElsterContext, Cache.Employees.DefaultEmployee.ID, Services.Get<Basis.DataLayer.DataContext>(), this.Cache, Services);
                 auftragController.EinstellungenBearbeiten(item);
                 _Model.UpdateCommands();
             }
@@ -1259,6 +1259,12 @@ namespace Elrovia.Elster.Versendeliste
             catch (Exception ex)
             {
                 System.Diagnostics.Trace.TraceError(ex.Message);
+                // The unsaved removal and DSGVO entry are undone, so no later SaveChanges carries
+                // them out.
+                foreach (var entry in _ElsterContext.ChangeTracker.Entries().Where(e => e.State == System.Data.Entity.EntityState.Deleted || e.State == System.Data.Entity.EntityState.Added).ToList())
+                {
+                    entry.State = entry.State == System.Data.Entity.EntityState.Added ? System.Data.Entity.EntityState.Detached : System.Data.Entity.EntityState.Unchanged;
+                }
                 return false;
             }
 
@@ -1482,7 +1488,9 @@ namespace Elrovia.Elster.Versendeliste
                 GetElsterAntworten();
             }
 
-            // The timer is started here, once the view and model exist.
+            // The timer is started here, once the view and model exist; it raises Elapsed on the
+            // view's thread.
+            _Timer.SynchronizingObject = View;
             _Timer.Start();
         }
 
@@ -1703,6 +1711,8 @@ namespace Elrovia.Elster.Versendeliste
             string FILE_NAME_LOG = Path.Combine(_ElroviaSettings.DataPath(), "Protokolle", "KorrekturGewerbeElsterLog.txt");
             string FILE_NAME_PERSONEN = Path.Combine(_ElroviaSettings.DataPath(), "Protokolle", "KorrekturGewerbeElsterPersonen.txt");
             string FILE_NAME_LOCKED = Path.Combine(_ElroviaSettings.DataPath(), "Protokolle", "KorrekturGewerbeElsterLocked.txt");
+            // Read here: teardown clears the settings while the task below may still run.
+            string connectionString = _ElroviaSettings.ConnectionString;
 
             // A leftover lock file from a crashed process blocks every later run until it is
             // removed by hand, because the check does not look at the file's age.
@@ -1736,7 +1746,7 @@ namespace Elrovia.Elster.Versendeliste
                     var strLog = new List<string>();
 
                     var sql = GetQueryGewSt();
-                    using (var connection = new System.Data.SqlClient.SqlConnection(_ElroviaSettings.ConnectionString))
+                    using (var connection = new System.Data.SqlClient.SqlConnection(connectionString))
                     {
                         var com = new System.Data.SqlClient.SqlCommand(sql, connection);
                         connection.Open();
@@ -1779,7 +1789,7 @@ namespace Elrovia.Elster.Versendeliste
                     }
 
                     var sqlUSt = GetQueryUSt();
-                    using (var connection = new System.Data.SqlClient.SqlConnection(_ElroviaSettings.ConnectionString))
+                    using (var connection = new System.Data.SqlClient.SqlConnection(connectionString))
                     {
                         var com = new System.Data.SqlClient.SqlCommand(sqlUSt, connection);
                         connection.Open();
@@ -1862,7 +1872,8 @@ namespace Elrovia.Elster.Versendeliste
             _blAutoArchiv = true;
             try
             {
-                var scheduler = TaskScheduler.Default;
+                // The work reads the grid and the shared data context, so it runs on the UI thread.
+                var scheduler = TaskScheduler.FromCurrentSynchronizationContext();
                 await Task.Factory.StartNew(() =>
                 {
                     // Alle Datensätze mit Archivstatus "Datei vorhanden, aber in DocuWare noch nicht abgelegt" suchen und an DocuWare senden.
@@ -1877,7 +1888,7 @@ namespace Elrovia.Elster.Versendeliste
                             var item = element.ListObject as Auftrag;
                             // Only jobs waiting for archiving are sent. The mitIndexPflege and
                             // toBasket flags are both false, so no dialog asks for index fields.
-                            if (item.ArchivStatus == Auftrag.ArchivStatusEnum.InArchivSenden)
+                            if (item != null && item.ArchivStatus == Auftrag.ArchivStatusEnum.InArchivSenden)
                             {
                                 auftraege.Add(item);
                             }
@@ -2226,7 +2237,7 @@ namespace Elrovia.Elster.Versendeliste
                     var mandantData = masterDatas.Clients;
                     int kanzleiId = 0;
                     // The office id is the person itself if that person is an office, otherwise
-                    // the office of the client. Without client master data it stays 0.
+                    // the office of the client. Without client master data or office it stays 0.
                     var mandantIstKanzlei = IstKanzlei(personId);
                     if (mandantData != null)
                     {
@@ -2236,7 +2247,7 @@ namespace Elrovia.Elster.Versendeliste
                         }
                         else
                         {
-                            kanzleiId = mandantData.Client.Office.ID;
+                            kanzleiId = mandantData.Client.Office?.ID ?? 0;
                         }
                     }
 

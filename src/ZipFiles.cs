@@ -23,10 +23,16 @@ internal class ZipFiles
         // Offset of the first character after the root folder and its separator, e.g. "C:\Fall"
         // has length 7, so the offset is 8 and "C:\Fall\a.txt" is stored as "a.txt".
         count = dirFalldaten.Length + (dirFalldaten.EndsWith("\\") ? 0 : 1);
-        CompressFolder(dirFalldaten, zipOutputStream, count);
-        // Close then also closes the file stream from File.Create.
-        zipOutputStream.IsStreamOwner = true;
-        zipOutputStream.Close();
+        try
+        {
+            CompressFolder(dirFalldaten, zipOutputStream, count);
+        }
+        finally
+        {
+            // Close then also closes the file stream from File.Create, after an error too.
+            zipOutputStream.IsStreamOwner = true;
+            zipOutputStream.Close();
+        }
     }
 
 

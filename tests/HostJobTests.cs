@@ -67,6 +67,8 @@ namespace Elrovia.Elster.Tests
                     Assert.Equal(Color(System.Drawing.Color.LightYellow), Color(first.Cells["StatusObject"].Style.BackColor));
                     System.Drawing.Color grey = testRow.DefaultCellStyle.BackColor;
                     Assert.True(grey.R == grey.G && grey.G == grey.B && grey.R < 255, grey.ToString());
+                    // A send error is coloured as a failure, not green like a released job.
+                    Assert.Equal(Color(System.Drawing.Color.LightPink), Color(testRow.Cells["StatusObject"].Style.BackColor));
                     Assert.Equal(open.Id, ((Auftrag)h.Grid.ActiveRow.ListObject).Id);
                 });
             }
@@ -226,10 +228,14 @@ namespace Elrovia.Elster.Tests
             }
         }
 
+        /// <summary>
+        /// The tax types offered depend on setup and ASP; a stored value the page does not offer (status 0 = all, or the
+        /// tax type 0 that the standalone list lacks) is kept when only the other box is changed.
+        /// </summary>
         [Theory]
-        [InlineData(2, "Asp", 3)]
-        [InlineData(1, "Standalone", 9)]
-        public void J21_TaxTypesOfferedBySetupAndAsp(int aktentyp, string setup, int count)
+        [InlineData(2, "Asp", 3, "cboTaxType", 6999, 0)]
+        [InlineData(1, "Standalone", 9, "cboStatus", 0, 6)]
+        public void J21_TaxTypesOfferedBySetupAndAsp(int aktentyp, string setup, int count, string box, int taxType, int status)
         {
             using (TestHost h = Start(new HostStartOptions { Aktentyp = aktentyp, SetupType = (Basis.Tools.SetupType)Enum.Parse(typeof(Basis.Tools.SetupType), setup) }))
             {
@@ -237,10 +243,12 @@ namespace Elrovia.Elster.Tests
                 Answer(f =>
                 {
                     offered = All(f).OfType<ComboBox>().Single(c => c.Name == "cboTaxType").Items.Count;
-                    Click("Abbrechen")(f);
+                    All(f).OfType<ComboBox>().Single(c => c.Name == box).SelectedValue = box == "cboStatus" ? status : taxType;
+                    Click("OK")(f);
                 });
-                Ui(() => h.Session.ShowProperties());
+                Assert.Equal(DialogResult.OK, Ui(() => h.Session.ShowProperties()));
                 Assert.Equal(count, offered);
+                Assert.Equal((taxType, status), Ui(() => (h.WorkItem.Properties.GetProperty<int>("TaxType").Value, h.WorkItem.Properties.GetProperty<int>("Status").Value)));
             }
         }
 

@@ -92,9 +92,16 @@ namespace Elrovia.Elster.Tests
             Auftrag sent = Job(Status.Fertig, Unterfallart.Umsatzsteuervoranmeldung, "1", a => { a.DocumentId = 301; a.GesendetAm = new DateTime(2024, 2, 1); });
             Auftrag offen = Job(Status.Fertig, Unterfallart.Offenlegung, "2", a => { a.DocumentId = 302; a.GesendetAm = new DateTime(2024, 2, 2); });
             Auftrag bleibt = Job(Status.InArbeit, Unterfallart.Umsatzsteuervoranmeldung, "3", a => a.DocumentId = 303);
-            Fresh(sent, offen, bleibt);
+            Auftrag fehlgeschlagen = Job(Status.Fertig, Unterfallart.Umsatzsteuervoranmeldung, "4", a => { a.DocumentId = 304; a.GesendetAm = new DateTime(2024, 2, 4); });
+            Fresh(sent, offen, bleibt, fehlgeschlagen);
             using (TestHost h = Start())
             {
+                // A delete whose save fails (the DSGVO table is away for a moment) is undone: no later save removes the job.
+                Sql("RENAME TABLE DsgvoProtokollElster TO DsgvoProtokollElsterWeg");
+                Select(h, fehlgeschlagen);
+                Answer(Reply(DialogResult.Yes));
+                Assert.True(h.Execute("Delete"));
+                Sql("RENAME TABLE DsgvoProtokollElsterWeg TO DsgvoProtokollElster");
                 foreach (Auftrag a in new[] { sent, offen })
                 {
                     Select(h, a);
@@ -102,11 +109,12 @@ namespace Elrovia.Elster.Tests
                     Assert.True(h.Execute("Delete"));
                 }
             }
-            Assert.Equal(new[] { bleibt.Id.ToString() }, Sql("SELECT Id FROM ElsterAuftrag"));
+            Assert.Equal(new[] { bleibt.Id.ToString(), fehlgeschlagen.Id.ToString() }, Sql("SELECT Id FROM ElsterAuftrag ORDER BY Id"));
             Assert.Equal(new[] { "1|10001|Mandant 1|ma1|Mitarbeiter 1|50|2024", "1|10001|Mandant 1|ma1|Mitarbeiter 1|600|2024" },
                 Sql("SELECT CONCAT_WS('|', PersonId, Nummer, Kurzname, LoginName, MitarbeiterName, Fallart, Jahr) FROM DsgvoProtokollElster WHERE Aktion = 2 ORDER BY Fallart"));
             Assert.Equal(0, Functions.ElsterStatus[301]);
             Assert.False(Functions.ElsterStatus.ContainsKey(302));
+            Assert.False(Functions.ElsterStatus.ContainsKey(304));
         }
 
         [Fact]
@@ -242,6 +250,17 @@ namespace Elrovia.Elster.Tests
                 Assert.Equal("nachricht-15", (string)nachricht.Element("Id"));
                 Assert.Equal(guid.ToString(), (string)nachricht.Element("Elster").Element("ID"));
             }
+            // A failure while the case is built (an unread message whose ID is no Guid) is reported as such.
+            File.Delete(zip);
+            Write(Portal("Antworten", "Ungelesen", "1", "nachricht-15b.xml"), "<Nachricht><Elster><ID>keine-guid</ID></Elster></Nachricht>");
+            using (TestHost h = Start(fresh: false))
+            {
+                Select(h, job);
+                Answer(Reply(DialogResult.OK));
+                Assert.True(h.Execute("Elster.List.SupportfallErzeugen"));
+                Assert.Contains("Das Archiv " + zip + " konnte nicht erstellt werden", Dialogs.Single());
+            }
+            Assert.False(File.Exists(zip));
         }
 
         [Fact]
@@ -356,8 +375,8 @@ namespace Elrovia.Elster.Tests
         public void J23_OnlineFilingsBecomeJobsWithPostBookEntryAndThePortalIsTold()
         {
             var guid = Guid.NewGuid();
-            string filing(string idMandant) => $"<Portalauftrag {idMandant} IdMitarbeiter=\"5\" Erstellung=\"2024-03-05T10:15:00\" Betreff=\"UStVA März\">" +
-                $"<Portal><ID>{guid}</ID><Transferticket>tt23</Transferticket><Kopf><Verfahren>ElsterAnmeldung</Verfahren><DatenArt>UStVA</DatenArt>" +
+            string filing(string idMandant, Guid? id = null) => $"<Portalauftrag {idMandant} IdMitarbeiter=\"5\" Erstellung=\"2024-03-05T10:15:00\" Betreff=\"UStVA März\">" +
+                $"<Portal><ID>{id ?? guid}</ID><Transferticket>tt23</Transferticket><Kopf><Verfahren>ElsterAnmeldung</Verfahren><DatenArt>UStVA</DatenArt>" +
                 "<Testmerker>700000004</Testmerker><EricVersion>41.2.6</EricVersion></Kopf><Meta><Unterfallart>50</Unterfallart><Zeitraum>2024</Zeitraum>" +
                 "<StNr>9198012345678</StNr><Aktenzeichen>AZ-23</Aktenzeichen></Meta><NutzdatenHeader><Empfaenger>9198</Empfaenger></NutzdatenHeader>" +
                 "<Datensatz><Elster xmlns=\"http://www.elster.de/elsterxml/schema/v11\"><Kz81>1000</Kz81></Elster></Datensatz></Portal></Portalauftrag>";
@@ -365,14 +384,20 @@ namespace Elrovia.Elster.Tests
             // A central file gets the filings of every client: this one is another client's than the opened person's.
             Write(Portal("Auftraege", "Ok", "7", "online-23.xml"), filing("IdMandant=\"7\""));
             Write(Portal("Auftraege", "Ok", "7", "ohne-mandant.xml"), filing(""));
+            // The opened client has no office assigned: its filing gets office 0.
+            Write(Portal("Auftraege", "Ok", "1", "ohne-kanzlei.xml"), filing("IdMandant=\"1\"", Guid.NewGuid()));
             Sql("INSERT INTO ElsterSettings (EmployeeId, Name, Value) VALUES (1, 'DRAVABEX.Akte.Options.Elster.Postbucheintrag.50', 'true')");
-            using (TestHost h = Start(new HostStartOptions { Aktentyp = 4 }))
+            var options = new HostStartOptions { Aktentyp = 4 };
+            options.Cache = options.CreateCache();
+            options.Cache.Clients.Client.Office = null;
+            using (TestHost h = Start(options))
             {
             }
+            Assert.Equal("0", Sql("SELECT KanzleiId FROM ElsterAuftrag WHERE PersonId = 1").Single());
             Assert.Equal("7|2|50|2024|5|1|tt23|1|UStVA März|9198|41.2.6|9198012345678|Mandant 7|7|2024-03-05 10:15:00",
                 Sql("SELECT CONCAT_WS('|', PersonId, Status, Fallart, Jahr, MitarbeiterId, KanzleiId, Transferticket, Testfall, Betreff, FinanzamtNr, EricVersion, Steuernummer, Kurzname, Nummer, DATE_FORMAT(GesendetAm, '%Y-%m-%d %H:%i:%s')) FROM ElsterAuftrag WHERE Guid = @p0", guid.ToString()).Single());
-            Assert.Contains("<Kz81>1000</Kz81>", Sql("SELECT ElsterXml FROM ElsterAuftragDetail").Single());
-            Assert.Equal("7|9198|AZ-23|2024|UStVA März", Sql("SELECT CONCAT_WS('|', PersonId, FinanzamtNr, Aktenzeichen, Jahr, Betreff) FROM Postbuch").Single());
+            Assert.Contains("<Kz81>1000</Kz81>", Sql("SELECT ElsterXml FROM ElsterAuftragDetail JOIN ElsterAuftrag USING (Id) WHERE PersonId = 7").Single());
+            Assert.Equal("7|9198|AZ-23|2024|UStVA März", Sql("SELECT CONCAT_WS('|', PersonId, FinanzamtNr, Aktenzeichen, Jahr, Betreff) FROM Postbuch WHERE PersonId = 7").Single());
             Assert.True(File.Exists(Portal("Verarbeitet", "Auftraege", "7", "online-23.xml")));
             Assert.Equal(new[] { "ohne-mandant.xml" }, Directory.GetFiles(Portal("Auftraege", "Ok", "7")).Select(Path.GetFileName));
         }

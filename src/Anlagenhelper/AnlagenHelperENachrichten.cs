@@ -93,7 +93,7 @@ namespace Elrovia.Elster.Versendeliste.Anlagenhelper {
             IEnumerable<eNachrichtenAnhang> eNachrichtenAnhaenge = GetENachrichtenAnhaenge()?.ToList();
             // Without attachments, no dialog is opened.
             if (eNachrichtenAnhaenge != null && eNachrichtenAnhaenge.Any()) {
-                var form = new ViewElsterAnhaenge(eNachrichtenAnhaenge);
+                using var form = new ViewElsterAnhaenge(eNachrichtenAnhaenge);
                 form.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
                 form.ShowDialog();
             }

@@ -92,10 +92,12 @@ namespace Elrovia.Elster.Versendeliste.DocumentProperties {
         public override bool Persist() {
             // Without a container nothing is written, but the method still reports success.
             if (_PropertyContainer != null) {
-                // Each box must have an entry selected; a null SelectedValue cannot be unboxed to
-                // int.
-                GetOrCreateProperty(PropertyItemNames.TYPEPROPERTY, 0).Value = (int)this.cboTaxType.SelectedValue;
-                GetOrCreateProperty(PropertyItemNames.STATUSPROPERTY, 0).Value = (int)this.cboStatus.SelectedValue;
+                // A box without a selected entry (its stored value is not offered) keeps the stored
+                // value.
+                if (this.cboTaxType.SelectedValue != null)
+                    GetOrCreateProperty(PropertyItemNames.TYPEPROPERTY, 0).Value = (int)this.cboTaxType.SelectedValue;
+                if (this.cboStatus.SelectedValue != null)
+                    GetOrCreateProperty(PropertyItemNames.STATUSPROPERTY, 0).Value = (int)this.cboStatus.SelectedValue;
             }
             return true;
         }

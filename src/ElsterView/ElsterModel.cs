@@ -322,7 +322,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 			// A temporary grid is bound to the current data source just to walk all rows,
 			// including history rows, and set the archive icons. It requires LadeDaten to have run
 			// first.
-			var dataGrid = new Basis.Windows.Forms.Browser.DataGridView
+			using var dataGrid = new Basis.Windows.Forms.Browser.DataGridView
 			{
 				DataSource = _Datasource
 			};
@@ -800,9 +800,9 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 					}
 				}
 
-				// The archive status is marked in progress before the send dialog opens. Jobs
-				// rejected by the extra checks are marked as well.
-				if (_WorkItem.IstAutomatischeArchivierungNachDocuWareAktiv)
+				// The archive status is marked in progress before the send dialog opens, only for
+				// jobs that pass the extra checks.
+				if (senden && _WorkItem.IstAutomatischeArchivierungNachDocuWareAktiv)
 				{
 					auftrag.ArchivStatus = Auftrag.ArchivStatusEnum.InProgress;
 				}
@@ -1117,7 +1117,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 				return;
 			}
 
-			var viewer = new Elrovia.Elster.Versendeliste.XmlView.XmlViewer { XmlData = auftrag.AuftragDetail.ElsterXml };
+			using var viewer = new Elrovia.Elster.Versendeliste.XmlView.XmlViewer { XmlData = auftrag.AuftragDetail.ElsterXml };
 			viewer.ShowDialog();
 		}
 

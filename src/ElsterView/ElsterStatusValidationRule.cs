@@ -24,7 +24,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
             _Dictionary = new Dictionary<Status, Color>
             {
                 { Status.Angelegt, Color.LightYellow },
-                { Status.Versendefehler, Color.LightGreen},
+                { Status.Versendefehler, Color.LightPink},
                 { Status.Freigegeben, Color.LightGreen},
                 { Status.Gesendet, Color.LightGray},                
                 { Status.Bescheid, Color.LightSkyBlue},

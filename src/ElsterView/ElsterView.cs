@@ -180,6 +180,11 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
                 dgvData.ContextMenuStrip.Items.Remove(command.ToolStripItem);
             }
 
+            if (disposing)
+            {
+                dgvData.ContextMenuStrip.Dispose();
+            }
+
             if (disposing && (components != null))
             {
                 components.Dispose();

@@ -20,8 +20,9 @@ class BrowserPrintCellInfoCollection : INamedValueCollection
     public INamedValue this[string name]
     {
         get {
-            // A cell holding "ProtocolData" is replaced by the IsMasterRecord column.
-            if (_Row[name].ToString() == "ProtocolData")
+            // A cell holding "ProtocolData" is replaced by the IsMasterRecord column, where the
+            // table has one.
+            if (_Row[name].ToString() == "ProtocolData" && _Row.Table.Columns.Contains("IsMasterRecord"))
                 name = "IsMasterRecord";
             return new BrowserPrintCellInfo(new KeyValuePair<string, string>(name, _Row[name].ToString()));
             }
@@ -30,9 +31,10 @@ class BrowserPrintCellInfoCollection : INamedValueCollection
     public INamedValue this[int index]
     {
         get {
-            // For a "ProtocolData" cell, the first column is returned instead.
-            if (_Row[index].ToString() == "ProtocolData")
-                index = 0;
+            // For a "ProtocolData" cell, the IsMasterRecord column is returned instead, where the
+            // table has one.
+            if (_Row[index].ToString() == "ProtocolData" && _Row.Table.Columns.Contains("IsMasterRecord"))
+                index = _Row.Table.Columns.IndexOf("IsMasterRecord");
             return new BrowserPrintCellInfo(new KeyValuePair<string, string>(_Row.Table.Columns[index].ColumnName, _Row[index].ToString()));
         }
     }

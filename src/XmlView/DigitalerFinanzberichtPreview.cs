@@ -29,10 +29,15 @@ internal class DigitalerFinanzberichtPreview
         #endregion
 
         File.WriteAllText(inputFilename, xml, Encoding.GetEncoding("ISO-8859-1"));
-        xsl.Transform(inputFilename, outputFilename);
-
-        if (File.Exists(inputFilename))
-            File.Delete(inputFilename);
+        try
+        {
+            xsl.Transform(inputFilename, outputFilename);
+        }
+        finally
+        {
+            if (File.Exists(inputFilename))
+                File.Delete(inputFilename);
+        }
         // The HTML file is left in place, and deleting it is up to the caller.
         return outputFilename;
     }

@@ -22,9 +22,8 @@ namespace Elrovia.Elster.Versendeliste.XmlView {
         {
             base.OnClosed(e);
             // temporäre Datei löschen
-            if (!File.Exists(this._FileName))
-                return;
-            File.Delete(this._FileName);
+            if (File.Exists(this._FileName))
+                File.Delete(this._FileName);
             // ggf. die temporäre Datei ohne Extension .xml
             File.Delete(this._FileName.Substring(0, this._FileName.Length - ".xml".Length));
         }
