@@ -104,7 +104,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J4_SendsTheSendableSelectedJobs()
+        public void SendsTheSendableSelectedJobs()
         {
             Auftrag ok = J(Status.InArbeit, "41"), bad = J(Status.NichtGesendet, "42", "<Elster><TransferHeader>"),
                 sent = J(Status.Gesendet, "43"), locked = J(Status.InArbeit, "44");
@@ -139,7 +139,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J5_SettingsOfSentAndUnsentJobs()
+        public void SettingsOfSentAndUnsentJobs()
         {
             Auftrag offen = J(Status.InArbeit, "51"), gesendet = J(Status.Gesendet, "52");
             gesendet.GesendetAm = new DateTime(2024, 2, 1, 10, 30, 0);
@@ -173,7 +173,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J6_PreviewsOfEveryKindAndTheirFallbacks()
+        public void PreviewsOfEveryKindAndTheirFallbacks()
         {
             Auftrag offen = J(Status.InArbeit, "61"), wartend = J(Status.DatenübertragungWarteschlange, "62"), bescheid = J(Status.Bescheid, "63"),
                 offenlegung = J(Status.InArbeit, "64", "<Offenlegung><Rechtsform>GmbH</Rechtsform><Bilanzsumme>224465.62</Bilanzsumme></Offenlegung>", Unterfallart.Offenlegung),
@@ -213,7 +213,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J7_ProtocolsOfTheSelectedSentJobs()
+        public void ProtocolsOfTheSelectedSentJobs()
         {
             Auftrag mit = J(Status.Fertig, "71"), ohne = J(Status.Fertig, "72"), zweites = J(Status.DokumenteEingecheckt, "73");
             mit.AuftragDetail.PdfDaten = Pdf("Protokoll 71");
@@ -233,7 +233,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J9_J10_EricReplyAndServerAnswer()
+        public void EricReplyAndServerAnswer()
         {
             var ergebnis = Dorrinex.Business.Global.EricMtApiWrapper.EricTransmission.Send(UStVA, true);
             Auftrag gesendet = J(Status.Fertig, "91"), abgelehnt = J(Status.NichtGesendet, "92"), leer = J(Status.Fertig, "93");
@@ -262,7 +262,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J12_AttachmentsByCaseType()
+        public void AttachmentsByCaseType()
         {
             string anhang = Convert.ToBase64String(Encoding.ASCII.GetBytes(Pdf("Anhang 1")));
             // Steuern: the default branch (here a power of attorney, shown by its own command) reads the attachments from the XML.
@@ -318,7 +318,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J14_ShowsTheElsterXml()
+        public void ShowsTheElsterXml()
         {
             Auftrag job = J(Status.InArbeit, "141");
             Fresh(job);
@@ -332,7 +332,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J22_DoubleClickByStatus()
+        public void DoubleClickByStatus()
         {
             Auftrag fertig = J(Status.Fertig, "221"), eingecheckt = J(Status.DokumenteEingecheckt, "223"),
                 ohnePdf = J(Status.DokumenteEingecheckt, "224"), antwort = J(Status.NichtGesendet, "225"), text = J(Status.NichtGesendet, "226"), offen = J(Status.InArbeit, "227");
@@ -362,7 +362,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J30_ProtocolsById()
+        public void ProtocolsById()
         {
             Auftrag mit = J(Status.Fertig, "301"), ohne = J(Status.Fertig, "302");
             mit.AuftragDetail.PdfDaten = Pdf("Protokoll 301");

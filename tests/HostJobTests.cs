@@ -16,8 +16,8 @@ using Grid = System.Windows.Forms.DataGridView;
 namespace Elrovia.Elster.Tests
 {
     /// <summary>
-    /// The jobs of the host's part: open (J1), refresh (J2), view configuration (J17), print (J20), document properties
-    /// (J21), double-click (J22), connection state (J26), export (J28), help (J29) and the commands per active row.
+    /// The jobs of the host's part: open, refresh, view configuration, print, document properties, double-click,
+    /// connection state, export, help and the commands per active row.
     /// </summary>
     public class HostJobTests
     {
@@ -44,7 +44,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J1_OpensTheListOfTheContext()
+        public void OpensTheListOfTheContext()
         {
             Auftrag open = Job(Status.InArbeit), sent = With(Job(Status.Gesendet), j => { j.GesendetAm = new DateTime(2025, 1, 5, 9, 0, 0); j.ArchivStatus = Auftrag.ArchivStatusEnum.Done; });
             Auftrag other = Job(Status.Gesendet, steuernummer: "2"), test = With(Job(Status.Versendefehler, steuernummer: "3"), j => j.Testfall = true);
@@ -92,7 +92,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J1_FileTypesPartnersAndTheAspRule()
+        public void FileTypesPartnersAndTheAspRule()
         {
             Action<Auftrag> own = j => j.KanzleiId = j.PersonId = 5;
             Auftrag ebilanz = With(Job(Status.InArbeit, Unterfallart.Unterfallart_EBilanz), own), ustva = With(Job(Status.InArbeit, steuernummer: "2"), own);
@@ -126,7 +126,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J2_RefreshReloadsTheList()
+        public void RefreshReloadsTheList()
         {
             Auftrag kept = Job(Status.InArbeit), gone = Job(Status.InArbeit, steuernummer: "2");
             Fresh(kept, gone);
@@ -143,7 +143,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J17_ViewConfigurationIsKeptInTheDocumentProperties()
+        public void ViewConfigurationIsKeptInTheDocumentProperties()
         {
             Fresh(Job(Status.InArbeit));
             using (TestHost h = Start())
@@ -167,7 +167,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J20_PrintShowsTheVisibleRowsAndTheHeader()
+        public void PrintShowsTheVisibleRowsAndTheHeader()
         {
             Fresh(With(Job(Status.InArbeit), j => j.Kurzname = "Alpha"), With(Job(Status.InArbeit, steuernummer: "2"), j => j.Kurzname = "Beta"));
             using (TestHost h = Start())
@@ -198,7 +198,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J21_DocumentPropertiesFilterTheListAndAreKept()
+        public void DocumentPropertiesFilterTheListAndAreKept()
         {
             Auftrag notice = Job(Status.Bestaetigt, steuernummer: "3");
             Fresh(Job(Status.InArbeit), Job(Status.Gesendet, steuernummer: "2"), notice);
@@ -235,7 +235,7 @@ namespace Elrovia.Elster.Tests
         [Theory]
         [InlineData(2, "Asp", 3, "cboTaxType", 6999, 0)]
         [InlineData(1, "Standalone", 9, "cboStatus", 0, 6)]
-        public void J21_TaxTypesOfferedBySetupAndAsp(int aktentyp, string setup, int count, string box, int taxType, int status)
+        public void TaxTypesOfferedBySetupAndAsp(int aktentyp, string setup, int count, string box, int taxType, int status)
         {
             using (TestHost h = Start(new HostStartOptions { Aktentyp = aktentyp, SetupType = (Basis.Tools.SetupType)Enum.Parse(typeof(Basis.Tools.SetupType), setup) }))
             {
@@ -253,9 +253,9 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J22_DoubleClickNeedsTheAccessRight()
+        public void DoubleClickNeedsTheAccessRight()
         {
-            // The dispatch by status is in ControllerJobTests.J22; without the access right nothing opens.
+            // The dispatch by status is in ControllerJobTests.DoubleClickByStatus; without the access right nothing opens.
             Fresh(With(Job(Status.Fertig), j => j.AuftragDetail.PdfDaten = "%PDF-1.4"));
             var options = new HostStartOptions();
             options.FehlendeRechte.Add(1);
@@ -268,7 +268,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J26_NetworkChangeUpdatesStatusAndCommands()
+        public void NetworkChangeUpdatesStatusAndCommands()
         {
             Fresh(Job(Status.InArbeit));
             using (TestHost h = Start())
@@ -289,7 +289,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J28_ExportWritesTheVisibleRows()
+        public void ExportWritesTheVisibleRows()
         {
             Fresh(With(Job(Status.InArbeit), j => j.Kurzname = "Alpha"), With(Job(Status.Gesendet), j => j.GesendetAm = DateTime.Now));
             using (TestHost h = Start())
@@ -308,7 +308,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J29_F1ShowsTopic573OfFibuChm()
+        public void F1ShowsTopic573OfFibuChm()
         {
             using (TestHost h = Start())
             {

@@ -87,7 +87,7 @@ namespace Elrovia.Elster.Tests
         private static string Quelle([System.Runtime.CompilerServices.CallerFilePath] string datei = "") => Path.GetDirectoryName(datei);
 
         [Fact]
-        public void J3_DeleteRemovesSentJobsWithDsgvoEntryAndTellsTheRecordExceptForDisclosures()
+        public void DeleteRemovesSentJobsWithDsgvoEntryAndTellsTheRecordExceptForDisclosures()
         {
             Auftrag sent = Job(Status.Fertig, Unterfallart.Umsatzsteuervoranmeldung, "1", a => { a.DocumentId = 301; a.GesendetAm = new DateTime(2024, 2, 1); });
             Auftrag offen = Job(Status.Fertig, Unterfallart.Offenlegung, "2", a => { a.DocumentId = 302; a.GesendetAm = new DateTime(2024, 2, 2); });
@@ -165,7 +165,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J8_OpensTheDsgvoInformationSheet()
+        public void OpensTheDsgvoInformationSheet()
         {
             Fresh(TestHost.Job(Status.InArbeit));
             string blatt = Path.Combine(DataPath, "NG", "Hilfe", "Elster", "Informationen_zu_Artikel_12_bis_14_Datenschutz-Grundverordnung.pdf");
@@ -177,7 +177,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J11_OpensTheEricLogOrSaysItIsMissing()
+        public void OpensTheEricLogOrSaysItIsMissing()
         {
             Fresh(TestHost.Job(Status.InArbeit));
             string log = Path.Combine(Settings.ElsterLogPath, "eric.log");
@@ -192,7 +192,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J27_FetchAssessmentsOpensTheHostDialogWithStaffOfficeAndSystem()
+        public void FetchAssessmentsOpensTheHostDialogWithStaffOfficeAndSystem()
         {
             Auftrag job = TestHost.Job(Status.InArbeit);
             Fresh(job);
@@ -206,7 +206,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J13_ShowsTheTaxAccountNote()
+        public void ShowsTheTaxAccountNote()
         {
             Fresh(TestHost.Job(Status.InArbeit));
             using (TestHost h = Start())
@@ -218,7 +218,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J15_SupportCaseIsAPasswordZipWithTheJobsFilesAndPortalMessages()
+        public void SupportCaseIsAPasswordZipWithTheJobsFilesAndPortalMessages()
         {
             var guid = Guid.NewGuid();
             Auftrag job = Job(Status.Fertig, Unterfallart.Umsatzsteuervoranmeldung, "1", a =>
@@ -264,7 +264,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J16_MessageIdsOfFinalReceivedAndCheckedInJobsGoToTheClipboard()
+        public void MessageIdsOfFinalReceivedAndCheckedInJobsGoToTheClipboard()
         {
             Auftrag endgültig = Job(Status.EndgültigDurchgeführt, Unterfallart.Umsatzsteuervoranmeldung, "1", a => a.Guid = Guid.NewGuid());
             Auftrag eingecheckt = Job(Status.DokumenteEingecheckt, Unterfallart.Umsatzsteuervoranmeldung, "2", a => a.Guid = Guid.NewGuid());
@@ -283,7 +283,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J18_ArchiveReceivesThePdfWithItsIndexAndTheJobIsMarked()
+        public void ArchiveReceivesThePdfWithItsIndexAndTheJobIsMarked()
         {
             string pdf = Encoding.Default.GetString(Protokoll());
             Auftrag job = Job(Status.Fertig, Unterfallart.Umsatzsteuervoranmeldung, "1", a =>
@@ -345,7 +345,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J19_OneClickSendsThePdfToThePortalAsUploadOrMessage()
+        public void OneClickSendsThePdfToThePortalAsUploadOrMessage()
         {
             Auftrag job = Job(Status.Fertig, Unterfallart.Umsatzsteuervoranmeldung, "1", a => { a.Zeitraum = SequenceTypes.März; a.Transferticket = "tt19"; a.AuftragDetail.PdfDaten = "%PDF-1.4 OneClick"; });
             Auftrag ohnePdf = Job(Status.Fertig, Unterfallart.Umsatzsteuervoranmeldung, "2", a => { });
@@ -372,7 +372,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J23_OnlineFilingsBecomeJobsWithPostBookEntryAndThePortalIsTold()
+        public void OnlineFilingsBecomeJobsWithPostBookEntryAndThePortalIsTold()
         {
             var guid = Guid.NewGuid();
             string filing(string idMandant, Guid? id = null) => $"<Portalauftrag {idMandant} IdMitarbeiter=\"5\" Erstellung=\"2024-03-05T10:15:00\" Betreff=\"UStVA März\">" +
@@ -403,7 +403,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J24_RepliesAndProtocolsUpdateTheJobsTheRecordAndThePortal()
+        public void RepliesAndProtocolsUpdateTheJobsTheRecordAndThePortal()
         {
             Guid g1 = Guid.NewGuid(), g2 = Guid.NewGuid(), g3 = Guid.NewGuid();
             Auftrag erfolg = Job(Status.DatenübertragungWarteschlange, Unterfallart.Umsatzsteuervoranmeldung, "1", a => { a.Guid = g1; a.DocumentId = 241; });
@@ -461,7 +461,7 @@ namespace Elrovia.Elster.Tests
         }
 
         [Fact]
-        public void J25_TimedJobsRunTheCorrectionOnceAndArchiveWaitingJobs()
+        public void TimedJobsRunTheCorrectionOnceAndArchiveWaitingJobs()
         {
             string protokolle = Path.Combine(DataPath, "Protokolle");
             Auftrag gewSt = Job(Status.Fertig, Unterfallart.Gewerbesteuererklärung, "g", a => { a.PersonId = 11; a.Jahr = 2017; a.GesendetAm = new DateTime(2017, 3, 1, 10, 0, 0); });
