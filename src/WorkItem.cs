@@ -247,14 +247,14 @@ namespace Elrovia.Elster.Versendeliste
                 DataGridView v = new DataGridView();
                 v.DataSource = _Model.DataSource;
 
-                foreach (DataGridRow row in GetRowsRecrusivly(v.Rows))
+                foreach (DataGridRow row in GetRowsRecursively(v.Rows))
                 {
                     columns.Add(row);
                 }
             }
             else
             {
-                foreach (var row in GetRowsRecrusivly(base.View.Rows))
+                foreach (var row in GetRowsRecursively(base.View.Rows))
                 {
                     columns.Add(row);
                 }
@@ -262,7 +262,7 @@ namespace Elrovia.Elster.Versendeliste
             return columns;
         }
 
-        internal IEnumerable<DataGridRow> GetRowsRecrusivly(DataGridRowList rowList)
+        internal IEnumerable<DataGridRow> GetRowsRecursively(DataGridRowList rowList)
         {
             foreach (var row in rowList)
             {
@@ -274,7 +274,7 @@ namespace Elrovia.Elster.Versendeliste
 
                     foreach (DataGridBand band in row.ChildBands)
                     {
-                        foreach (var childRow in GetRowsRecrusivly(band.Rows))
+                        foreach (var childRow in GetRowsRecursively(band.Rows))
                         {
                             yield return childRow;
                         }
@@ -1429,13 +1429,13 @@ namespace Elrovia.Elster.Versendeliste
             }
 
             //OneClick Menu
-            var oneclineImage = Icon.FromHandle(Dorrinex.Resources.Images.ApplicationImages.Global_Dokumente_ins_Portal_senden_24.GetHicon());
+            var oneclickImage = Icon.FromHandle(Dorrinex.Resources.Images.ApplicationImages.Global_Dokumente_ins_Portal_senden_24.GetHicon());
             var oneclickMenuText = "Dokumente versenden an DORRINEX OneClick Dokumente";
             var oneclickMenuText2 = "Versenden als DORRINEX OneClick-Kommunikation";
             var oneclickMenuImage = Icon.FromHandle(Dorrinex.Resources.Images.ApplicationImages.Global_Portal_Nachrichten_24.GetHicon());
-            var oneClickMenuCommand = this.BuildCommand(CommandTypes.Dropdown, "OneClick", "DORRINEX OneClick", oneclineImage, DefaultUIExtensionSites, new List<CommandTypes> { CommandTypes.Dropdown, CommandTypes.Default, CommandTypes.Default, CommandTypes.Default });
+            var oneClickMenuCommand = this.BuildCommand(CommandTypes.Dropdown, "OneClick", "DORRINEX OneClick", oneclickImage, DefaultUIExtensionSites, new List<CommandTypes> { CommandTypes.Dropdown, CommandTypes.Default, CommandTypes.Default, CommandTypes.Default });
             CommandHolders.Add(oneClickMenuCommand);
-            oneClickMenuCommand.Commands.Add(BuildCommand(CommandTypes.Button, "AnOneClickDokumenteSenden", oneclickMenuText, oneclineImage));//OneClick Menu - Dokumente versenden
+            oneClickMenuCommand.Commands.Add(BuildCommand(CommandTypes.Button, "AnOneClickDokumenteSenden", oneclickMenuText, oneclickImage));//OneClick Menu - Dokumente versenden
             oneClickMenuCommand.Commands.Add(BuildCommand(CommandTypes.Button, "AlsOneClickCommunikationVersenden", oneclickMenuText2, oneclickMenuImage));//OneClick Menu - als Kommunikation versenden
         }
 

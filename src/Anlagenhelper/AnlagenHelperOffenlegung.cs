@@ -48,7 +48,7 @@ using System.Xml.Linq;
 
                 // Written before the conversion, presumably so the HTML can pick up the preview
                 // data from the same folder.
-                this.CreateComtentFile(valueFileName, this.Auftrag.GesendetAm, this.Auftrag.Status);
+                this.CreateContentFile(valueFileName, this.Auftrag.GesendetAm, this.Auftrag.Status);
 
                 DRAVABEX.Druck.PDFHelper.CPDFConvert pdfConvert = new DRAVABEX.Druck.PDFHelper.CPDFConvert();
                 string filenameWithPdf = Path.ChangeExtension(valueFileName, ".pdf");
@@ -85,7 +85,7 @@ using System.Xml.Linq;
         /// <summary>
         /// schreibt content.xml in den XBRL-Dateiordner
         /// </summary>
-        private bool CreateComtentFile(string xbrlFileName, DateTime? datumOffenlegung, Status status)
+        private bool CreateContentFile(string xbrlFileName, DateTime? datumOffenlegung, Status status)
             {
             string fileContent = Path.Combine(Path.GetDirectoryName(xbrlFileName), @"content.xml");
 

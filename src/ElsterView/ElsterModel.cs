@@ -327,7 +327,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 				DataSource = _Datasource
 			};
 
-			var rows = _WorkItem.GetRowsRecrusivly(dataGrid.Rows);
+			var rows = _WorkItem.GetRowsRecursively(dataGrid.Rows);
 			foreach (var row in rows)
 			{
 				var cell = row.Cells["ArchivStatus"].Value;
@@ -639,7 +639,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 		/// <param name="sender">Aufrufendes Objekt.</param>
 		/// <param name="e">Nicht genutzt.</param>
 		[CommandHandler("Elster.List.Elsterinformationsschreiben")]
-		public void OnElsterDdgvoClicked(object sender, EventArgs e)
+		public void OnElsterDsgvoClicked(object sender, EventArgs e)
 		{
 			ElroviaSettings settings = new ElroviaSettings();
 
@@ -839,7 +839,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 
 		[CommandHandler("OneClick")]
 		[CommandHandler("AnOneClickDokumenteSenden")]
-		public void OnAnOneClickDoumente(object sender, EventArgs e)
+		public void OnAnOneClickDokumente(object sender, EventArgs e)
 		{
 			Auftrag auftrag = AktuellerAuftrag();
 
@@ -1148,7 +1148,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 		/// <param name="sender">Aufrufendes Objekt.</param>
 		/// <param name="e">Parameter (not used).</param>
 		[CommandHandler("Elster.List.MeldungsIdsAnzeigen")]
-		public void OnMeldungsIsAnzeigenClicked(object sender, EventArgs e)
+		public void OnMeldungsIdsAnzeigenClicked(object sender, EventArgs e)
 		{
 			List<Auftrag> a = new List<Auftrag>();
 			foreach (var row in _View.SelectedRows)

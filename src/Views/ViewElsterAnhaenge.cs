@@ -47,8 +47,8 @@ namespace Elrovia.Elster.Versendeliste.Views
                 pdfData = Convert.FromBase64String(currentItem.DateiAsBase64String);
                 // The viewer is shown modeless, so each double-click opens another window holding
                 // only this one document.
-                var newPPDFForm = new ProtocolView.ProtocolView() { Model = new List<byte[]>() { pdfData} };
-                newPPDFForm.Show();
+                var newPdfForm = new ProtocolView.ProtocolView() { Model = new List<byte[]>() { pdfData} };
+                newPdfForm.Show();
             }
         }
 

@@ -85,15 +85,15 @@ namespace RConnect.Definitions
             // Without an Aktenzeichen the tax number stands in for it; this runs before the
             // fallback below, so it copies the raw StNr value, which may itself be null.
             if (Aktenzeichen.HasValue() == false) { Aktenzeichen = Steuernummer; }
-            int finanzamsNummer;
+            int finanzamtsNummer;
             // A NutzdatenHeader element is required; without it the next line throws
             // NullReferenceException.
             var finaNode= element.Descendants().Where(el => el.Name.LocalName == "NutzdatenHeader").FirstOrDefault();
             string finanzAmt = finaNode.Descendants().Where(el => el.Name.LocalName == "Empfaenger").FirstOrDefault()?.Value;
             // A non-numeric Empfaenger leaves FinanzamtsNummer at its previous value, which is 0
             // on a fresh parser.
-            if (int.TryParse(finanzAmt, out finanzamsNummer))
-                FinanzamtsNummer = finanzamsNummer;
+            if (int.TryParse(finanzAmt, out finanzamtsNummer))
+                FinanzamtsNummer = finanzamtsNummer;
 
             if (Steuernummer.HasValue() == false)
                 Steuernummer = FinanzamtsNummer.ToString();
