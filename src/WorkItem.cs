@@ -237,7 +237,7 @@ namespace Elrovia.Elster.Versendeliste
         /// <returns></returns>
         private IEnumerable<DataGridRow> GetOutputRows()
         {
-            var columns = new List<DataGridRow>();
+            var rows = new List<DataGridRow>();
             if (_Model == null)
             {
                 // With no view yet, a throwaway grid is bound to a new model so the print rows can
@@ -249,17 +249,17 @@ namespace Elrovia.Elster.Versendeliste
 
                 foreach (DataGridRow row in GetRowsRecursively(v.Rows))
                 {
-                    columns.Add(row);
+                    rows.Add(row);
                 }
             }
             else
             {
                 foreach (var row in GetRowsRecursively(base.View.Rows))
                 {
-                    columns.Add(row);
+                    rows.Add(row);
                 }
             }
-            return columns;
+            return rows;
         }
 
         internal IEnumerable<DataGridRow> GetRowsRecursively(DataGridRowList rowList)
@@ -2038,9 +2038,9 @@ namespace Elrovia.Elster.Versendeliste
 
                 // GibZeiträume throws for an unknown period type, which stops the loop for all
                 // jobs that follow.
-                var myTuple = GibZeiträume(auftrag);
-                var anfang = myTuple.Item1;
-                var ende = myTuple.Item2;
+                var zeitraum = GibZeiträume(auftrag);
+                var anfang = zeitraum.Item1;
+                var ende = zeitraum.Item2;
 
                 // SollbearbeitungDate anhand anderer Indexfelder
                 customData += $"<Zeitraum>={anfang:dd.MM.yyyy}";

@@ -15,17 +15,17 @@ internal class ZipFiles
 
     {
         ZipOutputStream zipOutputStream;
-        int count;
+        int folderOffset;
         zipOutputStream = new ZipOutputStream(System.IO.File.Create(ausgabedatei));
         // Level 3 on the 0–9 scale favours speed over size.
         zipOutputStream.SetLevel(3);
         zipOutputStream.Password = "<ZIP_PASSWORD>";
         // Offset of the first character after the root folder and its separator, e.g. "C:\Fall"
         // has length 7, so the offset is 8 and "C:\Fall\a.txt" is stored as "a.txt".
-        count = dirFalldaten.Length + (dirFalldaten.EndsWith("\\") ? 0 : 1);
+        folderOffset = dirFalldaten.Length + (dirFalldaten.EndsWith("\\") ? 0 : 1);
         try
         {
-            CompressFolder(dirFalldaten, zipOutputStream, count);
+            CompressFolder(dirFalldaten, zipOutputStream, folderOffset);
         }
         finally
         {

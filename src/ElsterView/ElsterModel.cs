@@ -1150,7 +1150,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 		[CommandHandler("Elster.List.MeldungsIdsAnzeigen")]
 		public void OnMeldungsIdsAnzeigenClicked(object sender, EventArgs e)
 		{
-			List<Auftrag> a = new List<Auftrag>();
+			List<Auftrag> aufträge = new List<Auftrag>();
 			foreach (var row in _View.SelectedRows)
 			{
 				Auftrag auftrag = row.ListObject as Auftrag;
@@ -1166,12 +1166,12 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 					// is called even with an empty list.
 					if (auftrag.Status == Status.EndgültigDurchgeführt || auftrag.Status == Status.Empfangen || auftrag.Status == Status.DokumenteEingecheckt)
 					{
-						a.Add(auftrag);
+						aufträge.Add(auftrag);
 					}
 				}
 			}
 
-			_WorkItem.MeldungsIdsAnzeigen(a);
+			_WorkItem.MeldungsIdsAnzeigen(aufträge);
 		}
 
 		/// <summary>
