@@ -771,11 +771,9 @@ namespace Elrovia.Elster.Versendeliste
         /// <returns></returns>
         private bool ZeigeRueckantwort(Auftrag auftrag)
         {
-            bool returnvalue = false;
-
             if (string.IsNullOrEmpty(auftrag.AuftragDetail.RueckgabeXml))
             {
-                return returnvalue;
+                return false;
             }
 
             // versuche das response-xml anzuzeigen.
@@ -894,10 +892,10 @@ namespace Elrovia.Elster.Versendeliste
         /// <returns></returns>
         private int GetPersonIdForPortalRequest()
         {
-            // With record type 4 the portal is asked with person id 0. Otherwise the context's
-            // person id is used.
+            // A central file asks the portal with person id 0. Otherwise the context's person id
+            // is used.
             var id = Context.PersonId;
-            if (Context.Aktentyp == 4)
+            if (Context.Aktentyp == AktentypBasis.Zentral)
                 id = 0;
             return id;
         }
@@ -1231,7 +1229,7 @@ namespace Elrovia.Elster.Versendeliste
                     {
 
                         // True when the person id equals the staff id of the job.
-                        var persOderMandant = (item.PersonId == item.MitarbeiterId) ? true : false;
+                        var persOderMandant = item.PersonId == item.MitarbeiterId;
 
                         var mitarbeiter = this.Cache.Employees.DefaultEmployee;
 
@@ -2353,8 +2351,7 @@ namespace Elrovia.Elster.Versendeliste
 
         private List<IElsterAuftrag> GetAufträgeOnlineSteuer()
         {
-            var elsterAufträge = PortalRequest.GetElsterAuftraege(NachrichtenVerarbeitungsstatus.Ok, GetPersonIdForPortalRequest());
-            return elsterAufträge;
+            return PortalRequest.GetElsterAuftraege(NachrichtenVerarbeitungsstatus.Ok, GetPersonIdForPortalRequest());
         }
 
         /// <summary>

@@ -14,15 +14,13 @@ internal class ZipFiles
     public static void ErzeugeZipFile(string dirFalldaten, string ausgabedatei)
 
     {
-        ZipOutputStream zipOutputStream;
-        int folderOffset;
-        zipOutputStream = new ZipOutputStream(System.IO.File.Create(ausgabedatei));
+        var zipOutputStream = new ZipOutputStream(System.IO.File.Create(ausgabedatei));
         // Level 3 on the 0–9 scale favours speed over size.
         zipOutputStream.SetLevel(3);
         zipOutputStream.Password = "<ZIP_PASSWORD>";
         // Offset of the first character after the root folder and its separator, e.g. "C:\Fall"
         // has length 7, so the offset is 8 and "C:\Fall\a.txt" is stored as "a.txt".
-        folderOffset = dirFalldaten.Length + (dirFalldaten.EndsWith("\\") ? 0 : 1);
+        int folderOffset = dirFalldaten.Length + (dirFalldaten.EndsWith("\\") ? 0 : 1);
         try
         {
             CompressFolder(dirFalldaten, zipOutputStream, folderOffset);
@@ -47,8 +45,7 @@ internal class ZipFiles
         foreach (var filename in System.IO.Directory.GetFiles(path))
         {
             var fi = new System.IO.FileInfo(filename);
-            ZipEntry entry;
-            entry = new ZipEntry(ZipEntry.CleanName(filename.Substring(folderOffset)));
+            var entry = new ZipEntry(ZipEntry.CleanName(filename.Substring(folderOffset)));
             entry.DateTime = fi.LastWriteTime;
             entry.Size = fi.Length;
             zipStream.PutNextEntry(entry);

@@ -37,7 +37,6 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 	using System.Data.SqlClient;
 	using Elrovia.Print;
 	using System.Xml;
-	using System.Globalization;
 	using System.Data;
 	using Elrovia.Elster.Versendeliste.Anlagenhelper;
 	using WorkItem = Elrovia.Elster.Versendeliste.WorkItem;
@@ -113,14 +112,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 
 					// The PDF is held as a string and turned back into bytes with the system
 					// default code page. This must match the encoding used when it was stored.
-					byte[] data = System.Text.Encoding.Default.GetBytes(auftrag.AuftragDetail.PdfDaten);
-
-					List<byte[]> d = new List<byte[]>
-					{
-						data
-					};
-
-					_WorkItem.ZeigeKomprimierteErklärung(d);
+					_WorkItem.ZeigeKomprimierteErklärung(new List<byte[]> { System.Text.Encoding.Default.GetBytes(auftrag.AuftragDetail.PdfDaten) });
 					break;
 				case Status.DokumenteEingecheckt:
 
@@ -132,13 +124,7 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 					// A checked-in job with no stored PDF falls back to the print preview.
 					if (!string.IsNullOrEmpty(auftrag.AuftragDetail.PdfDaten))
 					{
-						byte[] data1 = System.Text.Encoding.Default.GetBytes(auftrag.AuftragDetail.PdfDaten);
-
-						List<byte[]> d1 = new List<byte[]>
-						{
-							data1
-						};
-						_WorkItem.ZeigeKomprimierteErklärung(d1);
+						_WorkItem.ZeigeKomprimierteErklärung(new List<byte[]> { System.Text.Encoding.Default.GetBytes(auftrag.AuftragDetail.PdfDaten) });
 						break;
 					}
 
@@ -1255,14 +1241,12 @@ namespace Elrovia.Elster.Versendeliste.ElsterView
 					|| (int)auftrag.Fallart == (int)Elrovia.Kernel.AdditionalFallart.WertpapierhandelsUnternehmen));
 			_WorkItem.Commands["Elster.List.MeldungsIdsAnzeigen"].Status = WrapCommandStatus(auftrag != null);
 
-			DateTime dt = DateTime.Now;
-
 			TimeSpan diff = TimeSpan.Zero;
 
 			// Without a send date, diff stays zero, so the 365-day rule can never enable deletion.
 			if (auftrag.GesendetAm.HasValue)
 			{
-				diff = dt - auftrag.GesendetAm.Value;
+				diff = DateTime.Now - auftrag.GesendetAm.Value;
 			}
 
 			// Delete is allowed for a single selected row in InArbeit or NichtGesendet. It is also

@@ -41,10 +41,9 @@ namespace Elrovia.Elster.Versendeliste.Views
            
             if(currentItem != null)
             {
-                byte[] pdfData;
                 // Malformed Base64 throws FormatException, and a null string throws
                 // ArgumentNullException. Both escape this handler.
-                pdfData = Convert.FromBase64String(currentItem.DateiAsBase64String);
+                byte[] pdfData = Convert.FromBase64String(currentItem.DateiAsBase64String);
                 // The viewer is shown modeless, so each double-click opens another window holding
                 // only this one document.
                 var newPdfForm = new ProtocolView.ProtocolView() { Model = new List<byte[]>() { pdfData} };
