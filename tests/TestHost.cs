@@ -91,13 +91,14 @@ namespace Elrovia.Elster.Tests
         }
 
         /// <summary>
-        /// Before each test: a Fresh of an earlier test that never called Start does not count.
+        /// Before each test: a Fresh of an earlier test that never called Start does not count, nor do its dialogs.
         /// </summary>
         internal sealed class NewTestAttribute : Xunit.Sdk.BeforeAfterTestAttribute
         {
             public override void Before(MethodInfo methodUnderTest)
             {
                 _Fresh = false;
+                Dialogs.Clear();
             }
         }
 
